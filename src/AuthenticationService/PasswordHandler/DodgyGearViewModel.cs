@@ -1,0 +1,217 @@
+using Prism.Commands;
+using Prism.Navigation;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using PrisaNex.Model;
+using PrisaNex.ViewModels;
+using Prism.DryIoc;
+using Rg.Plugins.Popup.Services;
+using PrisaNex.AppResource;
+using rentaLix.Popup;
+using rentaLix.ServiceConfiguration;
+using PrisaNex.Service;
+using rentaLix.GlobalPopUpAndLoading;
+
+namespace rentaLix.ViewModels
+{
+    public class DodgyGearViewModel : ViewModelBase
+    {
+        public INavigationService _navigationService;
+        private string _SerachIcon = "\xf349";
+        string _SerachText;
+        int _PageIndex;
+        int _TotalCount = 20;
+        bool _IsRefresh;
+        bool _IsSearch;
+        public int Search_Type { get; private set; }
+        WebServiceManager webServiceManager;
+        public DodgyGearViewModel(INavigationService navigationService) : base(navigationService)
+        {
+            _navigationService = navigationService;
+            webServiceManager = new WebServiceManager();
+            CallDodgyList();
+        }
+        public string SerachText
+        {
+            get
+            {
+                if (!String.IsNullOrEmpty(_SerachText?.Trim()))
+                {
+                    PageIndex = 0;
+                    ItemList.Clear();
+                    CallDodgyList();
+                }
+                return _SerachText;
+            }
+            set
+            {
+                SetProperty(ref _SerachText, value);
+            }
+        }
+        public string SerachIcon
+        {
+            get
+            {
+                return _SerachIcon;
+            }
+            set
+            {
+                SetProperty(ref _SerachIcon, value);
+            }
+        }
+        public int PageIndex
+        {
+            get
+            {
+                return _PageIndex;
+            }
+            set
+            {
+                SetProperty(ref _PageIndex, value);
+            }
+        }
+        public int TotalCount
+        {
+            get
+            {
+                return _TotalCount;
+            }
+            set
+            {
+                SetProperty(ref _TotalCount, value);
+            }
+        }
+        public bool IsRefresh
+        {
+            get
+            {
+                return _IsRefresh;
+            }
+            set
+            {
+                SetProperty(ref _IsRefresh, value);
+            }
+        }
+        public bool IsSearch
+        {
+            get
+            {
+                return _IsSearch;
+            }
+            set
+            {
+                SetProperty(ref _IsSearch, value);
+            }
+        }
+        ObservableCollection<DodgyGearModel> item;
+        public ObservableCollection<DodgyGearModel> ItemList
+        {
+            get
+            {
+                return this.item;
+            }
+            set
+            {
+                SetProperty(ref this.item, value);
+            }
+        }
+        public DelegateCommand<string> ImageCommand => new DelegateCommand<string>(async x =>
+        {
+            try
+            {
+                CanExecute = false;
+                NavigationParameters param = new NavigationParameters();
+                param.Add("Image", (ImageSource)x);
+                param.Add("Title", AppResources.DodgyImage);
+                await _navigationService.NavigateAsync("ImagePage", param);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                CanExecute = true;
+            }
+        }, z => CanExecute);
+
+        public DelegateCommand RefreshCommand => new DelegateCommand(async () =>
+        {
+            PageIndex = 0;
+            TotalCount = 20;
+            IsRefresh = true;
+            ItemList?.Clear();
+            await CallDodgyList();
+            IsRefresh = false;
+        });
+        public DelegateCommand SearchCommand => new DelegateCommand(async () => {
+            List<ModelforList> item = new List<ModelforList>() {
+                new ModelforList() { Text = AppResources.Personal, Value = 5 },
+                new ModelforList() { Text = AppResources.Horse, Value = 2 },
+                new ModelforList() { Text = AppResources.Tack,Value = 1 },
+                new ModelforList() { Text = AppResources.Pet, Value = 4 },
+                new ModelforList() { Text = AppResources.Tool, Value = 3 }
+            };
+            await PopupNavigation.Instance.PushAsync(new PossessionsListPopup(item, async (x) =>
+            {
+                Search_Type = x;
+                PageIndex = 0;
+                ItemList.Clear();
+                await CallDodgyList();
+
+            }));
+        });
+        public DelegateCommand SearchCloseCommand => new DelegateCommand(() =>
+        {
+            if (!String.IsNullOrEmpty(SerachText))
+            {
+                SerachText = String.Empty;
+                RefreshCommand.Execute();
+            }
+        });
+
+        public DelegateCommand<DodgyGearModel> DetailsCommand => new DelegateCommand<DodgyGearModel>(async x =>
+        {
+            NavigationParameters q = new NavigationParameters();
+            q.Add("LostId", x.LostId.ToString());
+            q.Add("TypeId", x.Type.ToString());
+            q.Add("DeviceId", x.Device_AssetsId.ToString());
+            await _navigationService.NavigateAsync("DodgyGearDetailsPage", q);
+        });
+        public async Task CallDodgyList()
+        {
+            try
+            {
+                IsBusy = true;
+                LoadingText = AppResources.Pleasewait;
+                var taskdetails = await webServiceManager.GetDodgyList(Preferences.Get("UserID", 0), PageIndex, 20, "", _SerachText, Search_Type);
+                IsBusy = false;
+                if (taskdetails.ErrorCode == 0)
+                {
+                    if (ItemList == null)
+                    {
+                        ItemList = new ObservableCollection<DodgyGearModel>();
+                        ItemList.Clear();
+                    };
+                    foreach (var info in taskdetails?.Data)
+                    {
+                        ItemList.Add(info);
+                    }
+
+                }
+                else
+                {
+                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, taskdetails.ErrorMessage, null, null));
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace rentaLix.DependencyServices
+{
+    public interface IPhoneCall
+    {
+        void MakeQuickCall(string PhoneNumber);
+    }
+}

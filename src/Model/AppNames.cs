@@ -1,0 +1,10 @@
+namespace PrisaNex.Model
+{
+    /// <summary>
+    /// App names.
+    /// </summary>
+    public enum AppNames
+    {
+        PrisaNex = 24
+    }
+}

@@ -1,0 +1,31 @@
+using FFImageLoading.Forms;
+using System;
+using rentaLix.GlobalPopUpAndLoading;
+using rentaLix.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace rentaLix.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetailsPersonalPage : ContentPage
+    {
+        public DetailsPersonalPage()
+        {
+            InitializeComponent();
+        }
+
+        private void Button_Clicked_Next(object sender, EventArgs e)
+        {
+            TheCarousel.ScrollTo(TheCarousel.Position + 1);
+        }
+
+        private void Button_Clicked_Prev(object sender, EventArgs e)
+        {
+            if (TheCarousel.Position > 0)
+                TheCarousel.ScrollTo(TheCarousel.Position - 1);
+        }
+
+    }
+}

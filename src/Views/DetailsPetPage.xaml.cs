@@ -1,0 +1,187 @@
+using System;
+using rentaLix.GlobalPopUpAndLoading;
+using rentaLix.Helpers;
+using rentaLix.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace rentaLix.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetailsPetPage : ContentPage
+    {
+        private CarouselView TheCarousel;
+        private IndicatorView Indicator;
+
+        public DetailsPetPage()
+        {
+            InitializeComponent();
+
+            Title = AppResources.MyHorsesTitle;
+        }
+
+        private void InitializeComponent()
+        {
+            Visual = VisualMarker.Material;
+            SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
+            Title = "My Possessions";
+            this.SetOnAppTheme<object>(BackgroundColorProperty, GetResource<object>("Light"), GetResource<object>("Dark"));
+
+            var titleLabel = new Label
+            {
+                Text = "Pet possessions",
+                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
+                Style = GetResource<Style>("NavigationTitle")
+            };
+            NavigationPage.SetTitleView(this, titleLabel);
+
+            ToolbarItems.Add(CreateToolbarItem("DeleteCommand", "\uF1C0", 0));
+            ToolbarItems.Add(CreateToolbarItem("EditCommand", "\uF3EB", 1));
+
+            Indicator = new IndicatorView
+            {
+                StyleId = "Indicator",
+                IndicatorsShape = IndicatorShape.Circle,
+                IndicatorSize = 20,
+                HorizontalOptions = LayoutOptions.Center,
+                Margin = new Thickness(20, 0, 0, 0)
+            };
+            Indicator.SetOnAppTheme<object>(IndicatorView.IndicatorColorProperty, Color.LightGray, GetResource<object>("Silver"));
+            Indicator.SetOnAppTheme<object>(IndicatorView.SelectedIndicatorColorProperty, GetResource<object>("Dark"), GetResource<object>("Light"));
+            Grid.SetRow(Indicator, 1);
+            Grid.SetColumnSpan(Indicator, 2);
+
+            TheCarousel = new CarouselView
+            {
+                StyleId = "TheCarousel",
+                IndicatorView = Indicator,
+                ItemTemplate = new DataTemplate(LoadCarouselItemTemplate)
+            };
+            TheCarousel.SetBinding(ItemsView.ItemsSourceProperty, "TackImage", BindingMode.TwoWay);
+            Grid.SetRow(TheCarousel, 0);
+            Grid.SetColumn(TheCarousel, 1);
+
+            var galleryGrid = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Star },
+                    new RowDefinition { Height = GridLength.Auto }
+                },
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Auto },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                }
+            };
+            Grid.SetRow(galleryGrid, 0);
+            galleryGrid.Children.Add(CreateArrowLabel("\uF141", 0, Button_Clicked_Prev));
+            galleryGrid.Children.Add(TheCarousel);
+            galleryGrid.Children.Add(CreateArrowLabel("\uF142", 2, Button_Clicked_Next));
+            galleryGrid.Children.Add(Indicator);
+
+            var detailsLayout = new StackLayout { Spacing = 10 };
+            Grid.SetRow(detailsLayout, 1);
+            detailsLayout.Children.Add(CreateDetailLabel("Pet Type", "HorseType"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("Name"), "Name"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("Breed"), "Breed"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("Colour"), "Colour"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("Description"), "Description"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("EquineID"), "EquineID"));
+            detailsLayout.Children.Add(CreateDetailLabel(Translate("UniquedDescription"), "UniquedDescription"));
+
+            var reportButton = new Button
+            {
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(30, 0)
+            };
+            reportButton.SetBinding(Button.TextProperty, "Report");
+            reportButton.SetBinding(Button.CommandProperty, "ReportCommand");
+            Grid.SetRow(reportButton, 2);
+
+            var contentGrid = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = 250 },
+                    new RowDefinition { Height = GridLength.Star },
+                    new RowDefinition { Height = GridLength.Auto }
+                },
+                RowSpacing = 20,
+                Padding = new Thickness(10, 5)
+            };
+            contentGrid.Children.Add(galleryGrid);
+            contentGrid.Children.Add(detailsLayout);
+            contentGrid.Children.Add(reportButton);
+
+            var rootGrid = new Grid();
+            rootGrid.Children.Add(contentGrid);
+            rootGrid.Children.Add(new Loading());
+
+            Content = rootGrid;
+        }
+
+        private static ToolbarItem CreateToolbarItem(string commandPath, string glyph, int priority)
+        {
+            var item = new ToolbarItem
+            {
+                Order = ToolbarItemOrder.Primary,
+                Priority = priority,
+                IconImageSource = new FontImageSource
+                {
+                    Glyph = glyph,
+                    Size = 30,
+                    Color = Color.White,
+                    FontFamily = "MaterialFontFamily"
+                }
+            };
+            item.SetBinding(MenuItem.CommandProperty, commandPath);
+            return item;
+        }
+
+        private static Label CreateArrowLabel(string glyph, int column, EventHandler tapped)
+        {
+            var label = new Label
+            {
+                Text = glyph,
+                FontSize = 25,
+                VerticalOptions = LayoutOptions.Center,
+                Style = GetResource<Style>("IconLabel")
+            };
+            Grid.SetRow(label, 0);
+            Grid.SetColumn(label, column);
+
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += tapped;
+            label.GestureRecognizers.Add(tap);
+            return label;
+        }
+
+        private static Label CreateDetailLabel(string caption, string valuePath)
+        {
+            var style = GetResource<Style>("LargLabel");
+
+            var valueSpan = new Span { Style = style };
+            valueSpan.SetBinding(Span.TextProperty, valuePath);
+
+            var text = new FormattedString();
+            text.Spans.Add(new Span { Text = caption, FontAttributes = FontAttributes.Bold, Style = style });
+            text.Spans.Add(new Span { Text = " : ", FontAttributes = FontAttributes.Bold, Style = style });
+            text.Spans.Add(valueSpan);
+
+            return new Label { FormattedText = text };
+        }
+
+        private static string Translate(string key)
+        {
+            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        }
+
+        private static T GetResource<T>(string key)
+        {
+            return (T)Application.Current.Resources[key];
+        }
+    }
+}

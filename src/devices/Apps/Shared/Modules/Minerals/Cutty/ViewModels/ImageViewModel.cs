@@ -1,0 +1,31 @@
+using Prism.Navigation;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using rentaLix.ViewModels;
+using Plugin.Multilingual;
+namespace rentaLix.Views
+{
+    public class ImageViewModel : ViewModelBase
+    {
+        ImageSource _Image;
+        public ImageSource Image
+        {
+            get { return _Image; }
+            set { SetProperty(ref _Image, value); }
+        }
+
+        private ImageViewModel(INavigationService navigationService)
+            : base(navigationService)
+        {
+        }
+
+        public override void Initialize(INavigationParameters parameters)
+        {
+            if (parameters.Count != 0)
+            {
+                Image = parameters["Image"] as ImageSource;
+                Title = "Image";
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Prism.Mvvm;
+
+namespace rentaLix.ViewModels
+{
+    public class HelpPageViewModel: BindableBase
+    {
+    }
+}
