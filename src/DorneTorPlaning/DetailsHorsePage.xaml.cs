@@ -1,7 +1,9 @@
+using System;
 using FFImageLoading.Forms;
 
 using Sharpnado.MaterialFrame;
 
+using rentaLix.Helpers;
 using rentaLix.ViewModels;
 
 using Xamarin.Forms;
@@ -10,6 +12,7 @@ using Xamarin.Forms.Xaml;
 namespace rentaLix.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlFilePath("Views\\DetailsHorsePage.xaml")]
     public partial class DetailsHorsePage : ContentPage
     {
         public DetailsHorsePage()
@@ -20,7 +23,7 @@ namespace rentaLix.Views
 
             TheCarousel.PositionChanged += AnimateToNewVisibleImage;
 
-            int count = (BindingContext as DetailViewModel).ImageNumber.Count;
+            int count = (BindingContext as DetailsHorsePageViewModel)?.TackImage?.Count ?? 0;
 
             Indicator.Count = count;
 
@@ -31,9 +34,27 @@ namespace rentaLix.Views
             LanguageChange();
         }
 
+        void LanguageChange()
+        {
+            Title = PrisaNex.Helpers.TranslateHelper.Translate("MyPossession_Title");
+        }
+
         void AnimateToNewVisibleImage(object sender, PositionChangedEventArgs e)
         {
             Indicator.Position = TheCarousel.Position;
+        }
+
+        private void Button_Clicked_Next(object sender, EventArgs e)
+        {
+            this.TheCarousel
+                .ScrollTo(this.TheCarousel.Position + 1, -1, Xamarin.Forms.ScrollToPosition.MakeVisible, true);
+        }
+
+        private void Button_Clicked_Prev(object sender, EventArgs e)
+        {
+            if (this.TheCarousel.Position <= 0)
+                return;
+            this.TheCarousel.ScrollTo(this.TheCarousel.Position - 1, -1, Xamarin.Forms.ScrollToPosition.MakeVisible, true);
         }
 
         DataTemplate CreateImageTemplate()

@@ -1,4 +1,7 @@
 using System;
+using FFImageLoading.Forms;
+using PrisaNex.AppResource;
+using Sharpnado.MaterialFrame;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Helpers;
 using rentaLix.ViewModels;
@@ -18,6 +21,23 @@ namespace rentaLix.Views
             InitializeComponent();
 
             Title = AppResources.MyHorsesTitle;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Indicator.Position = 0;
+            TheCarousel.Position = 0;
+        }
+
+        private void Button_Clicked_Next(object sender, EventArgs e)
+        {
+            TheCarousel.ScrollTo(TheCarousel.Position+1);
+        }
+        private void Button_Clicked_Prev(object sender, EventArgs e)
+        {
+            if (TheCarousel.Position > 0)
+                TheCarousel.ScrollTo(TheCarousel.Position - 1);
         }
 
         private void InitializeComponent()
@@ -121,6 +141,82 @@ namespace rentaLix.Views
             rootGrid.Children.Add(new Loading());
 
             Content = rootGrid;
+        }
+
+        private View LoadCarouselItemTemplate()
+        {
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.ImageCommand", source: TheCarousel));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ImageSource");
+
+            var image = new CachedImage
+            {
+                Aspect = Aspect.AspectFill,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            image.SetBinding(CachedImage.SourceProperty, "ImageSource");
+            image.GestureRecognizers.Add(tap);
+
+            var imageGrid = new Grid();
+            imageGrid.Children.Add(new ActivityIndicator
+            {
+                IsRunning = true,
+                Color = Color.FromHex("#FF9100"),
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                HeightRequest = 30
+            });
+            imageGrid.Children.Add(image);
+
+            var materialFrame = new MaterialFrame
+            {
+                MaterialTheme = MaterialFrame.Theme.Acrylic,
+                Padding = new Thickness(5),
+                Content = imageGrid
+            };
+            materialFrame.SetOnAppTheme<object>(MaterialFrame.LightThemeBackgroundColorProperty, Color.FromHex("#F1F1F1"), GetResource<object>("Dark"));
+
+            var imageFrame = new Frame
+            {
+                BackgroundColor = Color.White,
+                Padding = new Thickness(1),
+                HasShadow = false,
+                Content = materialFrame
+            };
+            Grid.SetRow(imageFrame, 0);
+            Grid.SetColumn(imageFrame, 1);
+            Grid.SetColumnSpan(imageFrame, 2);
+
+            var numberLabel = new Label
+            {
+                FontAttributes = FontAttributes.Bold,
+                Style = GetResource<Style>("MeadiumLabel"),
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+            numberLabel.SetBinding(Label.TextProperty, "ImageNumber");
+            Grid.SetRow(numberLabel, 1);
+            Grid.SetColumnSpan(numberLabel, 4);
+
+            var itemGrid = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Star },
+                    new RowDefinition { Height = GridLength.Auto }
+                },
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star }
+                }
+            };
+            itemGrid.Children.Add(imageFrame);
+            itemGrid.Children.Add(numberLabel);
+            return itemGrid;
         }
 
         private static ToolbarItem CreateToolbarItem(string commandPath, string glyph, int priority)

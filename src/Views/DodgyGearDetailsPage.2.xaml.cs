@@ -1,6 +1,7 @@
 using FFImageLoading.Forms;
 using Prism.Events;
 using Prism.Navigation;
+using Rg.Plugins.Popup.Services;
 using Sharpnado.MaterialFrame;
 using rentaLix.Helpers;
 using rentaLix.ViewModels;
@@ -15,6 +16,17 @@ namespace rentaLix.Views
         public DodgyGearDetailsPage()
         {
             InitializeComponent();
+            TheCarousel.ItemTemplate = new DataTemplate(CreateImageItemTemplate);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (PopupNavigation.Instance.PopupStack?.Count > 0)
+            {
+                PopupNavigation.Instance.PopAllAsync(true);
+                return true;
+            }
+            return base.OnBackButtonPressed();
         }
 
         private object FindResource(string key)

@@ -1,4 +1,3 @@
-using ApplicationUtility.Application_Code;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -9,6 +9,9 @@ namespace rentaLix.Views
 {
     public partial class RegistrationPage : ContentPage
     {
+        private EntryWithoutUnderLine F_NAME, LAST_NAME, birthdate, EMAIL, CountryEntry, POST_CODE, MOBILE;
+        private Label LABEL_COUNTRY;
+
         private void InitializeComponent()
         {
             Visual = VisualMarker.Material;

@@ -289,4 +289,67 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
     }
+
+    public class FileResult
+    {
+        public FileResult(string fullPath) { FullPath = fullPath; }
+        public string FullPath { get; }
+        public string FileName => Path.GetFileName(FullPath);
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    /// <summary>The phone's camera and gallery: open while the app waits for a picture, until the phone hands one over or cancels.</summary>
+    public static class MediaPicker
+    {
+        static TaskCompletionSource<FileResult> open;
+
+        /// <summary>"camera" or "gallery" while the app waits for a picture, else null.</summary>
+        public static string OpenFor { get; private set; }
+
+        public static Task<FileResult> CapturePhotoAsync() => Open("camera");
+        public static Task<FileResult> PickPhotoAsync() => Open("gallery");
+
+        static Task<FileResult> Open(string source)
+        {
+            open = new TaskCompletionSource<FileResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            OpenFor = source;
+            return open.Task;
+        }
+
+        /// <summary>The phone hands over a picture file, or null when the user cancels.</summary>
+        public static void HandOver(string path)
+        {
+            var waiting = open;
+            open = null;
+            OpenFor = null;
+            waiting?.TrySetResult(path == null ? null : new FileResult(Path.GetFullPath(path)));
+        }
+    }
+
+    public class Location
+    {
+        public Location(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
+        public double Latitude { get; }
+        public double Longitude { get; }
+    }
+
+    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+
+    public class GeolocationRequest
+    {
+        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout) { DesiredAccuracy = accuracy; Timeout = timeout; }
+        public GeolocationAccuracy DesiredAccuracy { get; }
+        public TimeSpan Timeout { get; }
+    }
+
+    /// <summary>The phone's GPS: the position that the phone is given, or none.</summary>
+    public static class Geolocation
+    {
+        static Location current;
+
+        /// <summary>The phone sets its position; null when it has no fix.</summary>
+        public static void SetLocation(Location location) => current = location;
+
+        public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(current);
+    }
 }

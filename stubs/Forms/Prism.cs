@@ -215,6 +215,7 @@ namespace Prism.Navigation
                 NavigatedFrom(from, parameters);
                 var old = md.Detail;
                 md.Detail = root;
+                md.IsPresented = false;
                 Destroy(old);
             }
             else if (page.Parent is NavigationPage nav)

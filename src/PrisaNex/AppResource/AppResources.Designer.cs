@@ -952,6 +952,18 @@ namespace PrisaNex.AppResource {
             }
         }
         
+        public static string MyHorsesTitle {
+            get {
+                return ResourceManager.GetString("MyHorsesTitle", resourceCulture);
+            }
+        }
+        
+        public static string MyPossession_Title {
+            get {
+                return ResourceManager.GetString("MyPossession_Title", resourceCulture);
+            }
+        }
+        
         public static string Name {
             get {
                 return ResourceManager.GetString("Name", resourceCulture);
@@ -2077,6 +2089,12 @@ namespace PrisaNex.AppResource {
         public static string UseExistingScreenshot {
             get {
                 return ResourceManager.GetString("UseExistingScreenshot", resourceCulture);
+            }
+        }
+        
+        public static string UsePlusToAddRecords {
+            get {
+                return ResourceManager.GetString("UsePlusToAddRecords", resourceCulture);
             }
         }
         

@@ -11,15 +11,9 @@ namespace rentaLix.Views
     {
         private static readonly Color AccentColor = Color.FromHex("#5C1513");
 
-        private CollectionView stkCollection;
-
         public SubscriptionPage()
         {
             InitializeComponent();
-        }
-
-        private void InitializeComponent()
-        {
             Visual = VisualMarker.Material;
             this.SetOnAppTheme(BackgroundColorProperty, StaticResource("Light"), StaticResource("Dark"));
 
@@ -30,24 +24,8 @@ namespace rentaLix.Views
             };
             NavigationPage.SetTitleView(this, titleLabel);
 
-            var rootGrid = new Grid();
-            var mainStack = new StackLayout { Orientation = StackOrientation.Vertical };
-
-            stkCollection = new CollectionView { StyleId = "stkCollection" };
-            stkCollection.SetBinding(ItemsView.ItemsSourceProperty, "Items");
-            var itemTemplateLoader = new bo { root = this };
-            var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, stkCollection, mainStack, rootGrid, this };
-            stkCollection.ItemTemplate = itemTemplate;
-            mainStack.Children.Add(stkCollection);
-
             mainStack.Children.Add(CreatePaymentOverlay());
             mainStack.Children.Add(CreateAccessKeyPanel());
-
-            rootGrid.Children.Add(mainStack);
-            rootGrid.Children.Add(new Loading());
-
-            Content = rootGrid;
         }
 
         private View CreatePaymentOverlay()

@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Services;
 using System;
-using rentaLix.Resources.Helpers;
 using rentaLix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -108,6 +108,13 @@ namespace Xamarin.Forms
         public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            foreach (var row in RowDefinitions) row.InheritBindingContext(BindingContext);
+            foreach (var column in ColumnDefinitions) column.InheritBindingContext(BindingContext);
+        }
+
         public static int GetRow(BindableObject view) => (int)view.GetValue(RowProperty);
         public static int GetColumn(BindableObject view) => (int)view.GetValue(ColumnProperty);
         public static void SetRow(BindableObject view, int value) => view.SetValue(RowProperty, value);
@@ -337,6 +344,7 @@ namespace Xamarin.Forms
 
     public class Cell : Element { }
 
+    [ContentProperty(nameof(View))]
     public class ViewCell : Cell
     {
         View view;

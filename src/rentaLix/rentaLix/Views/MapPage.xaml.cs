@@ -68,7 +68,7 @@ namespace rentaLix.Views
 
     public class MapPageViewModel : ViewModelBase
     {
-        private MapPageViewModel(INavigationService navigationService) : base(navigationService)
+        public MapPageViewModel(INavigationService navigationService) : base(navigationService)
         {
         }
         public double Lat { get; set; }

@@ -115,7 +115,7 @@ namespace Xamarin.Forms.Xaml
                 foreach (var n in namespaces)
                     foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                     {
-                        var t = asm.GetType(n + "." + local);
+                        var t = asm.GetType(n + "." + local) ?? asm.GetType(n + "." + local + "`1");
                         if (t != null) return t;
                     }
                 throw new XamlParseException($"Type {local} not found in {ns}");
@@ -133,6 +133,8 @@ namespace Xamarin.Forms.Xaml
 
         static object Create(XElement node, Context ctx)
         {
+            if (node.Name == XName.Get("StaticResource", FormsUri))
+                return FindResource(node.Attribute("Key").Value, ctx);
             var type = ResolveType(node.Name);
             var typeArgs = node.Attribute(XName.Get("TypeArguments", XUri));
             if (typeArgs != null) type = type.MakeGenericType(typeArgs.Value.Split(',').Select(a => ResolveTypeName(a, node)).ToArray());
@@ -153,9 +155,6 @@ namespace Xamarin.Forms.Xaml
                     return made;
                 });
             }
-            if (node.Name == XName.Get("StaticResource", FormsUri))
-                return FindResource(node.Attribute("Key").Value, ctx);
-
             var factory = node.Attribute(XName.Get("FactoryMethod", XUri));
             if (factory != null)
             {
@@ -182,7 +181,11 @@ namespace Xamarin.Forms.Xaml
                 style.Apply(element);
 
             var name = node.Attribute(XName.Get("Name", XUri));
-            if (name != null) ctx.Scope.RegisterName(name.Value, obj);
+            if (name != null)
+            {
+                ctx.Scope.RegisterName(name.Value, obj);
+                if (obj is Element named && named.StyleId == null) named.StyleId = name.Value;
+            }
 
             ctx.Parents.Add(obj);
             try

@@ -14,7 +14,7 @@ namespace rentaLix.Views
             set { SetProperty(ref _Image, value); }
         }
 
-        private ImageViewModel(INavigationService navigationService)
+        public ImageViewModel(INavigationService navigationService)
             : base(navigationService)
         {
         }

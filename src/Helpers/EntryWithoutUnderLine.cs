@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace rentaLix
+{
+    public class EntryWithoutUnderLine : Entry
+    {
+    }
+}

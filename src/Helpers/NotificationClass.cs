@@ -1,0 +1,7 @@
+namespace rentaLix.Helpers
+{
+    public static class NotificationClass
+    {
+        public static string Id { get; set; }
+    }
+}

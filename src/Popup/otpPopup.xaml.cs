@@ -1,0 +1,35 @@
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace rentaLix.Popup
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class otpPopup : PopupPage
+    {
+        Action<string> _action;
+        public otpPopup(string Alert, string HeadingMessage, string Username, Action<string> action)
+        {
+            InitializeComponent();
+            _action = action;
+            Heading.Text = Alert;
+            Message.Text = HeadingMessage;
+        }
+        private void Code_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            BtnY.IsEnabled = Code.Text?.Length == 6 && Code.Text.All(char.IsDigit);
+        }
+        public async void Button_Clicked_1(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+        }
+        public async void Button_Clicked(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            _action?.Invoke(Code.Text);
+        }
+    }
+}

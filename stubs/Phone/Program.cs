@@ -1,0 +1,177 @@
+// The stand-in phone: starts the stand-in server (unless PRISANEX_SERVER names one) and the app as a phone does,
+// shows each screen as text once the app's work has finished, and reads the user's touches and the device's events.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using rentaLix;
+using rentaLix.DependencyServices;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using ZXing.Net.Mobile.Forms;
+
+namespace Phone
+{
+    public static class Program
+    {
+        const string Help = @"Commands (N is the number shown before a thing on the screen):
+  tap N             touch a button, link, check box, radio button, toolbar item, list item or the menu
+  type N TEXT       type TEXT into the entry N (what was there is replaced)
+  scroll N          scroll the list N to its end
+  refresh N         pull the list N down to refresh it
+  back              the phone's back key
+  picture FILE      the camera or gallery hands over the picture FILE
+  cancel            close the camera or gallery without a picture
+  scan CODE         show CODE to the open scanner
+  gps LAT LON       the phone's position (gps off: no fix)
+  offline / online  the phone's network
+  close / reopen    close the app, open it again
+  screen / help / quit";
+
+        static MainLoop loop;
+        static App app;
+        static Server.StandInServer server;
+        static readonly Screen screen = new Screen();
+
+        public static void Main()
+        {
+            loop = new MainLoop();
+            SynchronizationContext.SetSynchronizationContext(loop);
+            Device.MainThread = loop;
+            StartServerUnlessSet();
+            DependencyService.Register<IPhoneCall, PhoneCall>();
+            DependencyService.Register<ILocationPopUp, PhoneLocation>();
+            Geolocation.SetLocation(new Location(51.5007, -0.1246));
+
+            Run(Open);
+            Console.WriteLine(Help);
+            Console.Write(screen.Render(app));
+            bool echo = Console.IsInputRedirected;
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0) continue;
+                if (echo) Console.WriteLine("> " + line);
+                if (line == "quit") break;
+                Run(() => Execute(line));
+                Console.Write(screen.Render(app));
+            }
+            server?.Stop();
+        }
+
+        static void Run(Action action)
+        {
+            loop.Post(_ => action(), null);
+            loop.RunUntilIdle();
+        }
+
+        static void Open()
+        {
+            app = new App();
+            app.SendStart();
+        }
+
+        static void StartServerUnlessSet()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PRISANEX_SERVER"))) return;
+            var port = int.TryParse(Environment.GetEnvironmentVariable("PRISANEX_SERVER_PORT"), out var p) ? p : 5080;
+            server = Server.StandInServer.Start(port);
+            Environment.SetEnvironmentVariable("PRISANEX_SERVER", server.BaseUrl);
+        }
+
+        static void Execute(string line)
+        {
+            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var target = words.Length > 1 && int.TryParse(words[1], out var n) ? screen[n] : null;
+            switch (words[0])
+            {
+                case "tap": Tap(target); break;
+                case "type":
+                    if (target is InputView input)
+                    {
+                        input.Focus();
+                        input.Text = words.Length > 2 ? words[2] : "";
+                        input.Unfocus();
+                    }
+                    else Console.WriteLine("(that is not an entry)");
+                    break;
+                case "scroll": (target as ItemsView)?.SendScrolled(); break;
+                case "refresh":
+                    for (var e = target as Element; e != null; e = e.Parent)
+                        if (e is RefreshView refresh) { refresh.SendRefresh(); break; }
+                    break;
+                case "back": Back(); break;
+                case "picture": MediaPicker.HandOver(line.Substring(8).Trim()); break;
+                case "cancel": MediaPicker.HandOver(null); break;
+                case "scan":
+                    var scanner = app.LogicalChildren.OfType<Page>().Select(p => p is NavigationPage nav ? nav.CurrentPage : p).OfType<ZXingScannerPage>().LastOrDefault();
+                    if (scanner != null) scanner.Show(line.Substring(5).Trim());
+                    else Console.WriteLine("(no scanner is open)");
+                    break;
+                case "gps":
+                    Geolocation.SetLocation(words.Length == 3
+                        ? new Location(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))
+                        : null);
+                    break;
+                case "offline": Connectivity.SetNetworkAccess(NetworkAccess.None); break;
+                case "online": Connectivity.SetNetworkAccess(NetworkAccess.Internet); break;
+                case "close":
+                    app.SendSleep();
+                    PopupNavigation.Instance.PopAllAsync(false);
+                    app.MainPage = null;
+                    Console.WriteLine("(the app is closed: 'reopen' opens it)");
+                    break;
+                case "reopen": Open(); break;
+                case "screen": break;
+                case "help": Console.WriteLine(Help); break;
+                default: Console.WriteLine("(unknown command: 'help' lists them)"); break;
+            }
+        }
+
+        static void Tap(object target)
+        {
+            switch (target)
+            {
+                case null: Console.WriteLine("(no such number on the screen)"); return;
+                case Button button: button.SendClicked(); return;
+                case MenuItem item: item.SendClicked(); return;
+                case CheckBox check: check.IsChecked = !check.IsChecked; return;
+                case RadioButton radio: radio.IsChecked = true; return;
+                case MasterDetailPage menu: menu.IsPresented = !menu.IsPresented; return;
+                case InputView input: input.Focus(); return;
+            }
+            var view = (View)target;
+            switch (view.Parent)
+            {
+                case ListView list:
+                    list.SelectedItem = null;
+                    list.SelectedItem = view.BindingContext;
+                    break;
+                case CollectionView collection when collection.SelectionMode != SelectionMode.None:
+                    collection.SelectedItem = null;
+                    collection.SelectedItem = view.BindingContext;
+                    break;
+            }
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
+        }
+
+        static void Back()
+        {
+            var popups = PopupNavigation.Instance.PopupStack;
+            if (popups.Count > 0)
+            {
+                if (!popups.Last().SendBackButtonPressed()) PopupNavigation.Instance.PopAsync();
+                return;
+            }
+            var modal = app.LogicalChildren.OfType<Page>().LastOrDefault(p => p != app.MainPage);
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed()) app.MainPage.Navigation.PopModalAsync();
+                return;
+            }
+            if (app.MainPage?.SendBackButtonPressed() != true) Console.WriteLine("(back leaves the app: 'close' closes it)");
+        }
+    }
+}
