@@ -2,6 +2,10 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Linq;
+using PrisaNex.AppResource;
+using PrisaNex.Model;
+using rentaLix.GlobalPopUpAndLoading;
+using rentaLix.ServiceConfiguration;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,10 +15,12 @@ namespace rentaLix.Popup
     public partial class otpPopup : PopupPage
     {
         Action<string> _action;
+        string _username;
         public otpPopup(string Alert, string HeadingMessage, string Username, Action<string> action)
         {
             InitializeComponent();
             _action = action;
+            _username = Username;
             Heading.Text = Alert;
             Message.Text = HeadingMessage;
         }
@@ -28,6 +34,12 @@ namespace rentaLix.Popup
         }
         public async void Button_Clicked(object sender, EventArgs e)
         {
+            var result = await new WebServiceManager().ForgotPasswordVerifyToken(new PasswordResetModel { UserName = _username, VerificationCode = Code.Text, AppName = (byte)Constants.AppName });
+            if (!result.IsSuccess)
+            {
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, result.ErrorMessage));
+                return;
+            }
             await PopupNavigation.Instance.PopAsync(true);
             _action?.Invoke(Code.Text);
         }

@@ -50,25 +50,5 @@ namespace rentaLix.ServiceConfiguration
             Stolen = 2,
             Sold = 3
         }
-
-        /// <summary>
-        /// Record type of a tool, as MyPossessionTackData takes it.
-        /// </summary>
-        public enum TackType
-        {
-            Tool = 3
-        }
-
-        /// <summary>
-        /// Record types of the items listed as dodgy gear.
-        /// </summary>
-        public enum SubType
-        {
-            Tack = 1,
-            Horse = 2,
-            Tool = 3,
-            Pet = 4,
-            Personal = 5
-        }
     }
 }

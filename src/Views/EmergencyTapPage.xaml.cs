@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using rentaLix.DependencyServices;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Popup;
-using rentaLix.Repo;
 using rentaLix.ViewModels;
 using PrisaNex.AppResource;
 using PrisaNex.Model;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using rentaLix.Helpers;
 using rentaLix.ViewModels;
-using rentaLix.Models;
 using Xamarin.Essentials;
 
 namespace rentaLix.Views

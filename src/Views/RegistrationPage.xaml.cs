@@ -1,6 +1,5 @@
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Helpers;
-using rentaLix.LanguageResource;
 using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -64,7 +64,7 @@ namespace Xamarin.Essentials
         {
             if (values != null)
                 return;
-            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrisaNex", "preferences.json");
+            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PrisaNex", "preferences.json");
             values = new JObject();
             if (!File.Exists(filePath))
                 return;

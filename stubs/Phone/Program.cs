@@ -15,7 +15,29 @@ namespace Phone
 {
     public static class Program
     {
-        const string Help = @"Commands (N is the number shown before a thing on the screen):
+        public static void Main()
+        {
+            var session = new Session();
+            Console.WriteLine(Session.Help);
+            Console.Write(session.Start());
+            bool echo = Console.IsInputRedirected;
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0) continue;
+                if (echo) Console.WriteLine("> " + line);
+                if (line == "quit") break;
+                Console.Write(session.Do(line));
+            }
+            session.Stop();
+        }
+    }
+
+    // One phone with the app on it: what Main reads from the user, a test can send too.
+    public class Session
+    {
+        public const string Help = @"Commands (N is the number shown before a thing on the screen, or its text or name):
   tap N             touch a button, link, check box, radio button, toolbar item, list item or the menu
   type N TEXT       type TEXT into the entry N (what was there is replaced)
   scroll N          scroll the list N to its end
@@ -29,51 +51,53 @@ namespace Phone
   close / reopen    close the app, open it again
   screen / help / quit";
 
-        static MainLoop loop;
-        static App app;
-        static Server.StandInServer server;
-        static readonly Screen screen = new Screen();
+        readonly MainLoop loop = new MainLoop();
+        readonly Screen screen = new Screen();
+        Server.StandInServer server;
+        App app;
 
-        public static void Main()
+        public App App => app;
+
+        public Session()
         {
-            loop = new MainLoop();
             SynchronizationContext.SetSynchronizationContext(loop);
             Device.MainThread = loop;
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             StartServerUnlessSet();
             DependencyService.Register<IPhoneCall, PhoneCall>();
             DependencyService.Register<ILocationPopUp, PhoneLocation>();
             Geolocation.SetLocation(new Location(51.5007, -0.1246));
-
-            Run(Open);
-            Console.WriteLine(Help);
-            Console.Write(screen.Render(app));
-            bool echo = Console.IsInputRedirected;
-            string line;
-            while ((line = Console.ReadLine()) != null)
-            {
-                line = line.Trim();
-                if (line.Length == 0) continue;
-                if (echo) Console.WriteLine("> " + line);
-                if (line == "quit") break;
-                Run(() => Execute(line));
-                Console.Write(screen.Render(app));
-            }
-            server?.Stop();
         }
 
-        static void Run(Action action)
+        // Opens the app as a phone does, and returns the first screen.
+        public string Start()
+        {
+            Run(Open);
+            return screen.Render(app);
+        }
+
+        // Carries out one command, waits until the app's work has finished, and returns the screen.
+        public string Do(string line)
+        {
+            Run(() => Execute(line.Trim()));
+            return screen.Render(app);
+        }
+
+        public void Stop() => server?.Stop();
+
+        void Run(Action action)
         {
             loop.Post(_ => action(), null);
             loop.RunUntilIdle();
         }
 
-        static void Open()
+        void Open()
         {
             app = new App();
             app.SendStart();
         }
 
-        static void StartServerUnlessSet()
+        void StartServerUnlessSet()
         {
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PRISANEX_SERVER"))) return;
             var port = int.TryParse(Environment.GetEnvironmentVariable("PRISANEX_SERVER_PORT"), out var p) ? p : 5080;
@@ -81,38 +105,40 @@ namespace Phone
             Environment.SetEnvironmentVariable("PRISANEX_SERVER", server.BaseUrl);
         }
 
-        static void Execute(string line)
+        void Execute(string line)
         {
-            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-            var target = words.Length > 1 && int.TryParse(words[1], out var n) ? screen[n] : null;
+            var words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var rest = words.Length > 1 ? words[1].Trim() : "";
             switch (words[0])
             {
-                case "tap": Tap(target); break;
+                case "tap": Tap(screen.Find(rest)); break;
                 case "type":
-                    if (target is InputView input)
+                    var parts = rest.Split(' ', 2);
+                    if (screen.Find(parts[0]) is InputView input)
                     {
                         input.Focus();
-                        input.Text = words.Length > 2 ? words[2] : "";
+                        input.Text = parts.Length > 1 ? parts[1] : "";
                         input.Unfocus();
                     }
                     else Console.WriteLine("(that is not an entry)");
                     break;
-                case "scroll": (target as ItemsView)?.SendScrolled(); break;
+                case "scroll": (screen.Find(rest) as ItemsView)?.SendScrolled(); break;
                 case "refresh":
-                    for (var e = target as Element; e != null; e = e.Parent)
+                    for (var e = screen.Find(rest) as Element; e != null; e = e.Parent)
                         if (e is RefreshView refresh) { refresh.SendRefresh(); break; }
                     break;
                 case "back": Back(); break;
-                case "picture": MediaPicker.HandOver(line.Substring(8).Trim()); break;
+                case "picture": MediaPicker.HandOver(rest); break;
                 case "cancel": MediaPicker.HandOver(null); break;
                 case "scan":
                     var scanner = app.LogicalChildren.OfType<Page>().Select(p => p is NavigationPage nav ? nav.CurrentPage : p).OfType<ZXingScannerPage>().LastOrDefault();
-                    if (scanner != null) scanner.Show(line.Substring(5).Trim());
+                    if (scanner != null) scanner.Show(rest);
                     else Console.WriteLine("(no scanner is open)");
                     break;
                 case "gps":
-                    Geolocation.SetLocation(words.Length == 3
-                        ? new Location(double.Parse(words[1], CultureInfo.InvariantCulture), double.Parse(words[2], CultureInfo.InvariantCulture))
+                    var position = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Geolocation.SetLocation(position.Length == 2
+                        ? new Location(double.Parse(position[0], CultureInfo.InvariantCulture), double.Parse(position[1], CultureInfo.InvariantCulture))
                         : null);
                     break;
                 case "offline": Connectivity.SetNetworkAccess(NetworkAccess.None); break;
@@ -130,7 +156,7 @@ namespace Phone
             }
         }
 
-        static void Tap(object target)
+        void Tap(object target)
         {
             switch (target)
             {
@@ -157,7 +183,7 @@ namespace Phone
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
         }
 
-        static void Back()
+        void Back()
         {
             var popups = PopupNavigation.Instance.PopupStack;
             if (popups.Count > 0)

@@ -12,10 +12,16 @@ namespace Phone
 {
     public class Screen
     {
-        readonly List<object> touchable = new List<object>();
+        readonly List<(object Thing, string Text)> touchable = new List<(object, string)>();
         readonly StringBuilder text = new StringBuilder();
 
-        public object this[int number] => number >= 1 && number <= touchable.Count ? touchable[number - 1] : null;
+        // A thing on the screen by its number, else by its text or name (the last one shown, as the top of the screen is last).
+        public object Find(string key)
+        {
+            if (int.TryParse(key, out var number)) return number >= 1 && number <= touchable.Count ? touchable[number - 1].Thing : null;
+            return touchable.LastOrDefault(t => string.Equals(t.Text?.Trim(), key.Trim(), StringComparison.OrdinalIgnoreCase)
+                || (t.Thing is Element e && string.Equals(e.StyleId, key.Trim(), StringComparison.OrdinalIgnoreCase))).Thing;
+        }
 
         // The page on top: a modal page, else the main page down to what it shows.
         public static Page TopPage(Application app)
@@ -45,9 +51,9 @@ namespace Phone
             var page = TopPage(app);
             if (page == null) return "(nothing on the screen)\n";
             Line(0, $"== {page.Title ?? page.GetType().Name} ({page.GetType().Name}) ==");
-            if (Menu(app) is MasterDetailPage md) Line(0, $"[{Touch(md)}] menu ({(md.IsPresented ? "open" : "closed")})");
+            if (Menu(app) is MasterDetailPage md) Line(0, $"[{Touch(md, "menu")}] menu ({(md.IsPresented ? "open" : "closed")})");
             if (page is MasterDetailPage presented) page = presented.Master ?? page;
-            foreach (var item in page.ToolbarItems) Line(0, $"[{Touch(item)}] toolbar: {item.Text ?? item.IconImageSource?.ToString()}");
+            foreach (var item in page.ToolbarItems) Line(0, $"[{Touch(item, item.Text)}] toolbar: {item.Text ?? item.IconImageSource?.ToString()}");
             if (NavigationPage.GetTitleView(page) is View titleView) Walk(titleView, 0);
             Walk(page, 0);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
@@ -59,7 +65,7 @@ namespace Phone
             return text.ToString();
         }
 
-        int Touch(object o) { touchable.Add(o); return touchable.Count; }
+        int Touch(object o, string text = null) { touchable.Add((o, text)); return touchable.Count; }
 
         void Line(int depth, string s) => text.Append(new string(' ', depth * 2)).AppendLine(s);
 
@@ -68,28 +74,28 @@ namespace Phone
         void Walk(Element e, int depth)
         {
             if (e is VisualElement ve && !ve.IsVisible) return;
-            var mark = Tappable(e) ? $"[{Touch(e)}] " : "";
+            var mark = Tappable(e) ? $"[{Touch(e, e is Label tapped ? tapped.Text : Describe(e))}] " : "";
             switch (e)
             {
                 case Label label:
-                    var s = label.FormattedText?.ToString() ?? label.Text;
+                    var s = Icons(label.FormattedText?.ToString() ?? label.Text);
                     if (!string.IsNullOrWhiteSpace(s) || mark != "") Line(depth, mark + s?.Trim());
                     return;
                 case Entry entry:
                     var shown = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('•', entry.Text.Length) : entry.Text;
-                    Line(depth, $"[{Touch(e)}] entry {e.StyleId}: {(string.IsNullOrEmpty(shown) ? "(" + entry.Placeholder + ")" : shown)}{(entry.IsReadOnly ? " (read only)" : "")}");
+                    Line(depth, $"[{Touch(e, entry.Placeholder)}] entry {e.StyleId}: {(string.IsNullOrEmpty(shown) ? "(" + entry.Placeholder + ")" : shown)}{(entry.IsReadOnly ? " (read only)" : "")}");
                     return;
                 case InputView input:
-                    Line(depth, $"[{Touch(e)}] {e.GetType().Name.ToLowerInvariant()} {e.StyleId}: {(string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : input.Text)}");
+                    Line(depth, $"[{Touch(e, input.Placeholder)}] {e.GetType().Name.ToLowerInvariant()} {e.StyleId}: {(string.IsNullOrEmpty(input.Text) ? "(" + input.Placeholder + ")" : input.Text)}");
                     return;
                 case Button button:
-                    Line(depth, $"[{Touch(e)}] button: {button.Text}{(button.IsEnabled ? "" : " (disabled)")}");
+                    Line(depth, $"[{Touch(e, button.Text)}] button: {button.Text}{(button.IsEnabled ? "" : " (disabled)")}");
                     return;
                 case CheckBox check:
                     Line(depth, $"[{Touch(e)}] [{(check.IsChecked ? "x" : " ")}] {e.StyleId}");
                     return;
                 case RadioButton radio:
-                    Line(depth, $"[{Touch(e)}] ({(radio.IsChecked ? "o" : " ")}) {radio.Content ?? radio.Value}");
+                    Line(depth, $"[{Touch(e, (radio.Content ?? radio.Value)?.ToString())}] ({(radio.IsChecked ? "o" : " ")}) {radio.Content ?? radio.Value}");
                     return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning) Line(depth, "(working...)");
@@ -101,25 +107,54 @@ namespace Phone
                     if (mark != "") Line(depth, $"{mark}image {image.Source}");
                     return;
                 case ItemsView items:
-                    Line(depth, $"list {e.StyleId} ({items.ItemViews.Count} items{(items is CollectionView || items is ListView ? ", 'scroll N' for more" : "")})");
+                    Line(depth, $"[{Touch(e)}] list {e.StyleId} ({items.ItemViews.Count} items{(items is CollectionView || items is ListView ? ", 'scroll N' for more" : "")})");
                     if (items.ItemViews.Count == 0 && items.EmptyView is View empty) Walk(empty, depth + 1);
                     foreach (var item in items.ItemViews)
                     {
                         if (!item.IsVisible) continue;
                         var choose = items is ListView || (items is CollectionView cv && cv.SelectionMode != SelectionMode.None);
-                        if (choose) Line(depth + 1, $"[{Touch(item)}] item:");
-                        else Line(depth + 1, "-");
-                        Walk(item, depth + 2);
+                        if (!choose) { Walk(item, depth + 1); continue; }
+                        Line(depth + 1, $"[{Touch(item, Describe(item))}] {Describe(item)}");
+                        if (HasTouchables(item)) foreach (var child in item.LogicalChildren.OfType<View>().ToList()) Walk(child, depth + 2);
                     }
                     return;
             }
-            if (e.GetType().Name == "Map") { Line(depth, "map: " + Describe(e)); return; }
-            if (mark != "") Line(depth, mark + "(tap)");
+            if (e.GetType().Name == "Map") { Line(depth, "map: " + DescribeMap(e)); return; }
+            if (mark != "")
+            {
+                Line(depth, mark + Describe(e));
+                if (!HasTouchables(e)) return;
+            }
             foreach (var child in e.LogicalChildren.OfType<View>().ToList())
                 Walk(child, depth + (mark != "" ? 1 : 0));
         }
 
-        static string Describe(Element map)
+        // The icon font's glyphs, by the names that the app's Icon class gives them.
+        static readonly Dictionary<string, string> iconNames = typeof(rentaLix.Helpers.Icon).GetFields()
+            .GroupBy(f => (string)f.GetValue(null)).ToDictionary(g => g.Key, g => g.First().Name);
+
+        static string Icons(string s)
+        {
+            if (string.IsNullOrEmpty(s) || !s.All(c => c >= '\uE000' && c <= '\uF8FF' || char.IsSurrogate(c))) return s;
+            return iconNames.TryGetValue(s, out var name) ? $"(icon {name})" : "(icon)";
+        }
+
+        static bool HasTouchables(Element e) => e.LogicalChildren.OfType<View>().Any(c => c.IsVisible
+            && (c is InputView || c is Button || c is CheckBox || c is RadioButton || c is ItemsView || Tappable(c) || HasTouchables(c)));
+
+        // The texts that a tappable view or an item of a list shows, as one line.
+        static string Describe(Element item)
+            => string.Join(" ", Texts(item).Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim()));
+
+        static IEnumerable<string> Texts(Element e)
+        {
+            if (e is VisualElement v && !v.IsVisible) yield break;
+            if (e is Label l) yield return Icons(l.FormattedText?.ToString() ?? l.Text);
+            foreach (var child in e.LogicalChildren.OfType<View>())
+                foreach (var t in Texts(child)) yield return t;
+        }
+
+        static string DescribeMap(Element map)
         {
             var type = map.GetType();
             var pins = (System.Collections.IEnumerable)type.GetProperty("Pins")?.GetValue(map);

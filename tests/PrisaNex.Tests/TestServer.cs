@@ -4,6 +4,8 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Server;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PrisaNex.Tests
 {
     // The stand-in server that the tests share, on a free loopback port; the app's data folder is a fresh temporary one.

@@ -13,7 +13,6 @@ using Rg.Plugins.Popup.Services;
 using PrisaNex.AppResource;
 using rentaLix.Popup;
 using rentaLix.ServiceConfiguration;
-using PrisaNex.Service;
 using rentaLix.GlobalPopUpAndLoading;
 
 namespace rentaLix.ViewModels

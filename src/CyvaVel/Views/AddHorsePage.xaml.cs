@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using rentaLix.Services;
 using rentaLix.GlobalPopUpAndLoading;
 using ZXing.Net.Mobile.Forms;
 

@@ -1,10 +1,6 @@
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
-using rentaLix.Common;
-using rentaLix.DBProvider;
-using rentaLix.Dialogs;
-using PrisaNex.Enums;
 using PrisaNex.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -14,7 +14,6 @@ using rentaLix.ServiceConfiguration;
 using PrisaNex.AppResource;
 using PrisaNex.Model;
 using PrisaNex.ViewModels;
-using PrisaNex.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using PrisaNex.LocalDataHelper;

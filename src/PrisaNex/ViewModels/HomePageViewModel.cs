@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using Prism.Mvvm;
 using PrisaNex.ViewModels;
+using AppResource = PrisaNex.AppResource;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using PrisaNex.Model;

@@ -3,6 +3,7 @@ using Prism.Services;
 using System.Net.Http;
 using rentaLix.ViewModels;
 using PrisaNex.ViewModels;
+using AppResource = PrisaNex.AppResource;
 using Prism.Commands;
 using Prism.Navigation;
 using System.Collections.ObjectModel;
@@ -17,7 +18,6 @@ using rentaLix.ServiceConfiguration;
 using System.Collections.Generic;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
-using rentaLix.Services;
 using System;
 
 namespace rentaLix.ViewModels

@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.ServiceConfiguration;
 using Rg.Plugins.Popup.Services;
-using PrisaNex.DefaultData;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
 

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using rentaLix.ServiceConfiguration;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using rentaLix.ServiceConfiguration.Constants;
+using ReportType = rentaLix.ServiceConfiguration.Constants.ReportType;
 
 namespace rentaLix.GlobalPopUpAndLoading
 {
@@ -25,7 +25,7 @@ namespace rentaLix.GlobalPopUpAndLoading
             set { SetProperty(ref _Selection, value); }
         }
 
-        public ReportPopup(Action<ReportType> action, bool _IsSold)
+        public ReportPopup(Action<ReportType> action, bool _IsSold = true)
         {
             InitializeComponent();
             BindingContext = this;

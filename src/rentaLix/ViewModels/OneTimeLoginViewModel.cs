@@ -11,7 +11,6 @@ using rentaLix.ServiceConfiguration;
 using rentaLix.GlobalPopUpAndLoading;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using PrisaNex.Behaviors;
 using Xamarin.Essentials;
 
 

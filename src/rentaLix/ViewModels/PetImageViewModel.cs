@@ -9,7 +9,6 @@ using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using PrisaNex.AppResource;
 using PrisaNex.Model;
-using PrisaNex.Behaviors;
 using PrisaNex.ViewModels;
 using rentaLix.Helpers;
 using rentaLix.ServiceConfiguration;

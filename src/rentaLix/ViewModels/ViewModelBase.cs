@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using rentaLix.DependencyServices;
-using rentaLix.Globle;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Helpers;
 using rentaLix.Popup;

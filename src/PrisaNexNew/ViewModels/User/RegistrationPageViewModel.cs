@@ -7,15 +7,12 @@ using PrisaNex.AppResource;
 using System.Collections.ObjectModel;
 using Prism.Navigation;
 using System.Linq;
-using PrisaNex.Localizres;
 using System.Text.RegularExpressions;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.ServiceConfiguration;
-using rentaLix.GeneralServices;
 using Prism.Commands;
 using rentaLix.Popup;
 using Xamarin.Essentials;
-using static PrisaNex.Localizres.LanguageResources;
 using Prism.DryIoc;
 using Newtonsoft.Json;
 

@@ -1,0 +1,16 @@
+namespace rentaLix.Common
+{
+    public static class Constant
+    {
+        public enum Pages
+        {
+            ForgotPasswordPage,
+            RegistrationPage,
+            ResetPasswordPage,
+            SubscriptionPage,
+            DashBoardPage,
+            HomePage,
+            LoginPage
+        }
+    }
+}
