@@ -43,30 +43,33 @@ namespace Rg.Plugins.Popup.Services
             return Task.CompletedTask;
         }
 
-        public Task PopAsync(bool animate = true)
+        // The popup on top when the pop is asked leaves once its animation has run, after the caller's next step:
+        // a second pop asked meanwhile finds the same popup and does nothing more.
+        public async Task PopAsync(bool animate = true)
         {
             PopupPage page;
             lock (stack)
             {
-                if (stack.Count == 0) return Task.CompletedTask;
+                if (stack.Count == 0) return;
                 page = stack.Last();
-                stack.RemoveAt(stack.Count - 1);
             }
+            await Task.Yield();
             Close(page);
-            return Task.CompletedTask;
         }
 
-        public Task PopAllAsync(bool animate = true)
+        public async Task PopAllAsync(bool animate = true)
         {
             List<PopupPage> all;
-            lock (stack) { all = stack.ToList(); stack.Clear(); }
+            lock (stack) all = stack.ToList();
+            await Task.Yield();
             all.Reverse();
             foreach (var page in all) Close(page);
-            return Task.CompletedTask;
         }
 
-        static void Close(PopupPage page)
+        void Close(PopupPage page)
         {
+            lock (stack)
+                if (!stack.Remove(page)) return;
             page.SendDisappearing();
             if (page.Parent == Application.Current) page.Parent = null;
         }

@@ -39,7 +39,7 @@ namespace Phone
     {
         public const string Help = @"Commands (N is the number shown before a thing on the screen, or its text or name):
   tap N             touch a button, link, check box, radio button, toolbar item, list item or the menu
-  type N TEXT       type TEXT into the entry N (what was there is replaced)
+  type N TEXT       type TEXT into the entry N (what was there is replaced); N may be ""its placeholder""
   scroll N          scroll the list N to its end
   refresh N         pull the list N down to refresh it
   back              the phone's back key
@@ -93,6 +93,7 @@ namespace Phone
 
         void Open()
         {
+            PopupNavigation.Instance.PopAllAsync(false);
             app = new App();
             app.SendStart();
         }
@@ -113,7 +114,10 @@ namespace Phone
             {
                 case "tap": Tap(screen.Find(rest)); break;
                 case "type":
-                    var parts = rest.Split(' ', 2);
+                    // The entry by number or name, or by its placeholder in quotes: type "New password" Saddle2026
+                    var parts = rest.StartsWith("\"") && rest.IndexOf('"', 1) > 0
+                        ? new[] { rest.Substring(1, rest.IndexOf('"', 1) - 1), rest.Substring(rest.IndexOf('"', 1) + 1).TrimStart() }
+                        : rest.Split(' ', 2);
                     if (screen.Find(parts[0]) is InputView input)
                     {
                         input.Focus();
@@ -145,7 +149,6 @@ namespace Phone
                 case "online": Connectivity.SetNetworkAccess(NetworkAccess.Internet); break;
                 case "close":
                     app.SendSleep();
-                    PopupNavigation.Instance.PopAllAsync(false);
                     app.MainPage = null;
                     Console.WriteLine("(the app is closed: 'reopen' opens it)");
                     break;

@@ -19,7 +19,7 @@ namespace Phone
         public object Find(string key)
         {
             if (int.TryParse(key, out var number)) return number >= 1 && number <= touchable.Count ? touchable[number - 1].Thing : null;
-            return touchable.LastOrDefault(t => string.Equals(t.Text?.Trim(), key.Trim(), StringComparison.OrdinalIgnoreCase)
+            return touchable.LastOrDefault(t => string.Equals(System.Text.RegularExpressions.Regex.Replace(t.Text ?? "", @"^\(icon[^)]*\)", "").Trim(), key.Trim(), StringComparison.OrdinalIgnoreCase)
                 || (t.Thing is Element e && string.Equals(e.StyleId, key.Trim(), StringComparison.OrdinalIgnoreCase))).Thing;
         }
 
@@ -48,6 +48,8 @@ namespace Phone
         {
             touchable.Clear();
             text.Clear();
+            var popups = PopupNavigation.Instance.PopupStack;
+            covered = popups.Count > 0;
             var page = TopPage(app);
             if (page == null) return "(nothing on the screen)\n";
             Line(0, $"== {page.Title ?? page.GetType().Name} ({page.GetType().Name}) ==");
@@ -56,8 +58,9 @@ namespace Phone
             foreach (var item in page.ToolbarItems) Line(0, $"[{Touch(item, item.Text)}] toolbar: {item.Text ?? item.IconImageSource?.ToString()}");
             if (NavigationPage.GetTitleView(page) is View titleView) Walk(titleView, 0);
             Walk(page, 0);
-            foreach (var popup in PopupNavigation.Instance.PopupStack)
+            foreach (var popup in popups)
             {
+                covered = popup != popups.Last();
                 Line(0, $"--- popup {popup.GetType().Name} ---");
                 Walk(popup, 0);
             }
@@ -65,9 +68,17 @@ namespace Phone
             return text.ToString();
         }
 
-        int Touch(object o, string text = null) { touchable.Add((o, text)); return touchable.Count; }
+        // Under an open popup nothing can be touched: what shows there gets no number.
+        bool covered;
 
-        void Line(int depth, string s) => text.Append(new string(' ', depth * 2)).AppendLine(s);
+        int Touch(object o, string text = null)
+        {
+            if (covered) return 0;
+            touchable.Add((o, text));
+            return touchable.Count;
+        }
+
+        void Line(int depth, string s) => text.Append(new string(' ', depth * 2)).AppendLine(s.Replace("[0] ", ""));
 
         static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
@@ -113,7 +124,7 @@ namespace Phone
                     {
                         if (!item.IsVisible) continue;
                         var choose = items is ListView || (items is CollectionView cv && cv.SelectionMode != SelectionMode.None);
-                        if (!choose) { Walk(item, depth + 1); continue; }
+                        if (!choose || item is InputView || item is Button || item is CheckBox || item is RadioButton) { Walk(item, depth + 1); continue; }
                         Line(depth + 1, $"[{Touch(item, Describe(item))}] {Describe(item)}");
                         if (HasTouchables(item)) foreach (var child in item.LogicalChildren.OfType<View>().ToList()) Walk(child, depth + 2);
                     }

@@ -28,8 +28,30 @@ namespace PrisaNex.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
         }
 
-        // The password that the server's mail stand-in sent to an address.
+        static int users;
+
+        // A user that the server holds, made for one test: its user ID, password "Horses2024", and an e-mail of its own.
+        public static User NewUser()
+        {
+            var n = System.Threading.Interlocked.Increment(ref users);
+            return Instance.Store.NewUser($"test{n:000000}", "Horses2024", "Test", "Rider" + n, new DateTime(1985, 3, 15), $"test{n}@example.com", "07700900123", 1);
+        }
+
+        // The stand-in phone with the app started on it, with no saved session.
+        public static Phone.Session StartPhone(out string screen)
+        {
+            _ = Instance;
+            Xamarin.Essentials.Preferences.Set("access_token", "");
+            var phone = new Phone.Session();
+            screen = phone.Start();
+            return phone;
+        }
+
+        // The password, or the six-digit code, that the server's mail stand-in last sent to an address.
         public static string MailedPassword(string email)
             => Regex.Match(Instance.Outbox.LastTo(email).Body, @"password is (\S+)").Groups[1].Value;
+
+        public static string MailedCode(string email)
+            => Regex.Match(Instance.Outbox.LastTo(email).Body, @"\b(\d{6})\b").Groups[1].Value;
     }
 }

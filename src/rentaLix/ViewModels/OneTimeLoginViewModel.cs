@@ -208,7 +208,7 @@ namespace rentaLix.ViewModels
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, result.ErrorMessage), true);
+                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, res.ErrorMessage), true);
                             await _navigationService.NavigateAsync("LoginPage");
                         }
                     }

@@ -18,6 +18,10 @@ namespace rentaLix.GlobalPopUpAndLoading
             Message.Text = _Message;
             Note.Text = _Note;
             Yes = _Yes;
+            if (!string.IsNullOrEmpty(CancelButtenText))
+                BtnN.Text = CancelButtenText;
+            if (!string.IsNullOrEmpty(OkButtenText))
+                BtnY.Text = OkButtenText;
         }
 
         private async void BtnN_Clicked(object sender, EventArgs e)
