@@ -175,7 +175,7 @@ namespace Phone
             switch (view.Parent)
             {
                 case ListView list:
-                    list.SelectedItem = null;
+                    if (list.SelectedItem != null) list.SelectedItem = null;
                     list.SelectedItem = view.BindingContext;
                     break;
                 case CollectionView collection when collection.SelectionMode != SelectionMode.None:

@@ -283,7 +283,7 @@ namespace rentaLix.ViewModels
                     }
                     else
                     {
-                        if (Regex.IsMatch(postcode, @"^[' '0-9a-zA-Z]+$"))
+                        if (Regex.IsMatch(postcode, @"^[ 0-9a-zA-Z]+$"))
                         {
                             IsPostCode = false;
                         }
@@ -429,6 +429,7 @@ namespace rentaLix.ViewModels
 
                        IsLabelCountry = false;
                        IsEntryCountry = true;
+                       IsCountry = false;
 
                        Country = x;
 
@@ -584,7 +585,7 @@ namespace rentaLix.ViewModels
                     }
 
 
-                    if (IsFName || IsDOB || IsEmail || IsAddress || IsPostCode || IsMobile || IsCountry)
+                    if (IsFName || IsDOB || IsEmail || IsPostCode || IsMobile || IsCountry)
                     {
                         return;
                     }
