@@ -85,7 +85,7 @@ namespace Phone
         void Walk(Element e, int depth)
         {
             if (e is VisualElement ve && !ve.IsVisible) return;
-            var mark = Tappable(e) ? $"[{Touch(e, e is Label tapped ? tapped.Text : Describe(e))}] " : "";
+            var mark = Tappable(e) ? $"[{Touch(e, e is Label tapped ? tapped.FormattedText?.ToString() ?? tapped.Text : Describe(e))}] " : "";
             switch (e)
             {
                 case Label label:

@@ -254,7 +254,7 @@ namespace rentaLix.ViewModels
             try
             {
                
-                if (!Constants.Internet)
+                if (!Constants.Internet && name != "Cancel")
                 {
                     await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.NoInternetConnection, AppResources.Checkyourinternetconnection));
                     return;

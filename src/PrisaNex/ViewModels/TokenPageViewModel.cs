@@ -40,7 +40,7 @@ namespace rentaLix.ViewModels
         {
             try
             {
-                if (!Constants.Internet)
+                if (!Constants.Internet && name != "Cancel")
                 {
                     await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.NoInternetConnection, AppResources.Checkyourinternetconnection), true);
                     return;
