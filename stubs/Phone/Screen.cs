@@ -90,7 +90,9 @@ namespace Phone
             {
                 case Label label:
                     var s = Icons(label.FormattedText?.ToString() ?? label.Text);
-                    if (!string.IsNullOrWhiteSpace(s) || mark != "") Line(depth, mark + s?.Trim());
+                    // A label that the app colours shows its colour (the vehicle check's MOT, TAX and SORN states are colours).
+                    var on = label.BackgroundColor.ToHex() == "Default" || string.IsNullOrWhiteSpace(s) ? "" : $" (on {label.BackgroundColor.ToHex()})";
+                    if (!string.IsNullOrWhiteSpace(s) || mark != "") Line(depth, mark + s?.Trim() + on);
                     return;
                 case Entry entry:
                     var shown = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('•', entry.Text.Length) : entry.Text;

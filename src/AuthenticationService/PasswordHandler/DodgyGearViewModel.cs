@@ -158,6 +158,7 @@ namespace rentaLix.ViewModels
             {
                 Search_Type = x;
                 PageIndex = 0;
+                TotalCount = 20;
                 ItemList.Clear();
                 await CallDodgyList();
 

@@ -247,6 +247,10 @@ namespace rentaLix.ViewModels
                          {
                              tt = AppResources.Tool;
                          }
+                         else if (TypeId == (int)GenericToolType.Personal)
+                         {
+                             tt = AppResources.Personal;
+                         }
                          else
                          {
                              tt = AppResources.Pet;
