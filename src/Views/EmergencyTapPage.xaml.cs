@@ -171,7 +171,6 @@ namespace rentaLix.Views
                     string[] gps2north = gps[0].Split('.');
                     string[] gps2west = gps[1].Split('.');
                     ViewModels.CallAgain = 0;
-                    DependencyService.Get<IPhoneCall>().MakeQuickCall(CommanHelper.EmergencyNo2);
                     await Task.Delay(2000);
                     await PopupNavigation.Instance.PushAsync(
                         new NewConfirmPopup(AppResources.Confirmation,

@@ -1,5 +1,6 @@
 // The stand-in phone's platform services, registered as a platform project registers them: each prints what a phone would do.
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using rentaLix.DependencyServices;
 
@@ -7,7 +8,20 @@ namespace Phone
 {
     public class PhoneCall : IPhoneCall
     {
-        public void MakeQuickCall(string PhoneNumber) => Console.WriteLine($"[phone] calling {PhoneNumber}");
+        // The call takes the screen; when it ends the app comes back to the front, and Android shows its page again.
+        public void MakeQuickCall(string PhoneNumber)
+        {
+            Console.WriteLine($"[phone] calling {PhoneNumber}");
+            SynchronizationContext.Current?.Post(_ =>
+            {
+                var app = Xamarin.Forms.Application.Current;
+                app.MainPage?.SendDisappearing();
+                app.SendSleep();
+                Console.WriteLine("[phone] the call has ended: back to the app");
+                app.SendResume();
+                app.MainPage?.SendAppearing();
+            }, null);
+        }
     }
 
     public class PhoneLocation : ILocationPopUp
