@@ -83,7 +83,7 @@ namespace Phone
             return screen.Render(app);
         }
 
-        public void Stop() => server?.Stop();
+        public void Stop() => System.Threading.Tasks.Task.Run(() => server?.Stop()).Wait(); // off the main loop, which no longer runs
 
         void Run(Action action)
         {
