@@ -34,7 +34,8 @@ namespace Server
         // ---- reading
 
         static IEnumerable<Possession> Visible(Store s, User u) => s.Possessions.Where(p => p.OwnerId == u.Id && !p.OldApp);
-        static Possession Mine(Req r) => Visible(r.Store, r.User).FirstOrDefault(p => p.Id == r.Int("id"));
+        // A record of the user's own, named by its id and (when the app sends it) its record type.
+        static Possession Mine(Req r) => Visible(r.Store, r.User).FirstOrDefault(p => p.Id == r.Int("id") && (!r.Has("type") || p.RecordType == r.Int("type")));
         static Possession Reported(Store s, int lostId) => s.Possessions.FirstOrDefault(p => p.Report?.LostId == lostId && !p.OldApp);
 
         static string Status(Possession p) => p.Report?.Status switch { 1 => "Lost", 2 => "Stolen", _ => null };

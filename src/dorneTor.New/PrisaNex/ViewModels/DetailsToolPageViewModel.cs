@@ -175,7 +175,7 @@ namespace rentaLix.ViewModels
                         {
                             IsBusy = true;
                             LoadingText = AppResources.Pleasewait;
-                            WebServiceResult<bool> Response = await webServiceManager.SaveToolFoundReport(TackId, 1);
+                            WebServiceResult<bool> Response = await webServiceManager.SaveToolFoundReport(TackId, type);
                             IsBusy = false;
 
                             if (Response.ErrorCode == 0)
