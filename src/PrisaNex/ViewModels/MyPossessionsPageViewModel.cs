@@ -2,6 +2,7 @@ using Prism.Commands;
 using Prism.Navigation;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PrisaNex.AppResource;
 using PrisaNex.LocalDataHelper;
 using PrisaNex.Model;
@@ -106,7 +107,7 @@ namespace rentaLix.ViewModels
                     IsBusy = IsRefresh = false;
                     if (response.ErrorCode == 0)
                     {
-                        ItemList = response.Data;
+                        ItemList = PageIndex == 0 ? response.Data : ItemList.Concat(response.Data).ToList();
                     }
                     else
                     {
@@ -142,7 +143,7 @@ namespace rentaLix.ViewModels
 
         public void Tasks()
         {
-            Task.Run(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => // the count is shown: set it on the main thread
             {
 
                 var response2 = await webServiceManager.UserTotalToolsLeft(Preferences.Get("UserID", 0));
