@@ -28,12 +28,12 @@ namespace rentaLix.Popup
             {
                 if (!string.IsNullOrEmpty(Email.Text?.Trim()))
                 {
-                    if (!string.IsNullOrEmpty(Email.Text?.Trim()) && Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase))
+                    if (!string.IsNullOrEmpty(Email.Text?.Trim()) && Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase))
                     {
                         if (Xamarin.Forms.Application.Current.RequestedTheme.ToString() == "Dark")
-                            Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase) ? Color.White : Color.Red;
+                            Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase) ? Color.White : Color.Red;
                         else
-                            Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase) ? Color.Black : Color.Red;
+                            Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase) ? Color.Black : Color.Red;
                         ErrorLabel.IsVisible = false;
                         Confirm.IsEnabled = true;
                     }
@@ -59,12 +59,12 @@ namespace rentaLix.Popup
         {
             if (!string.IsNullOrEmpty(Name.Text?.Trim()))
             {
-                if (!string.IsNullOrEmpty(Email.Text?.Trim()) && Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase))
+                if (!string.IsNullOrEmpty(Email.Text?.Trim()) && Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase))
                 {
                     if (Xamarin.Forms.Application.Current.RequestedTheme.ToString() == "Dark")
-                        Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase) ? Color.White : Color.Red;
+                        Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase) ? Color.White : Color.Red;
                     else
-                        Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w-]+)@([\\w\\-]+){2,5}((\\.(\\w){2,5})+)$", RegexOptions.IgnoreCase) ? Color.Black : Color.Red;
+                        Email.TextColor = Regex.IsMatch(Email.Text, "^([\\w.+-]+)@([\\w\\-]+)((\\.([\\w\\-]){2,})+)$", RegexOptions.IgnoreCase) ? Color.Black : Color.Red;
                     ErrorLabel.IsVisible = false;
                     Confirm.IsEnabled = true;
                 }
