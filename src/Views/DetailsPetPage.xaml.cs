@@ -20,7 +20,6 @@ namespace rentaLix.Views
         {
             InitializeComponent();
 
-            Title = AppResources.MyHorsesTitle;
         }
 
         protected override void OnDisappearing()

@@ -241,7 +241,7 @@ namespace rentaLix.ViewModels
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, "You can't delete because you have reported this item as stolen"));
+                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, "You can't delete because you have reported this item as lost or stolen"));
                         }
                     }
                     catch (Exception ex)
