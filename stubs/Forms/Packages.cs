@@ -147,6 +147,8 @@ namespace Xamarin.Forms.GoogleMaps
 
         public double Latitude { get; }
         public double Longitude { get; }
+
+        public override string ToString() => FormattableString.Invariant($"{Latitude:0.####}, {Longitude:0.####}");
     }
 
     public readonly struct Distance
@@ -173,6 +175,8 @@ namespace Xamarin.Forms.GoogleMaps
         public Distance Radius { get; }
 
         public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius);
+
+        public override string ToString() => FormattableString.Invariant($"{Center} ({Radius.Miles:0.##} mi)");
     }
 
     public sealed class BitmapDescriptor

@@ -38,7 +38,7 @@ namespace Phone
     public class Session
     {
         public const string Help = @"Commands (N is the number shown before a thing on the screen, or its text or name):
-  tap N             touch a button, link, check box, radio button, toolbar item, list item or the menu
+  tap N             touch a button, link, check box, radio button, toolbar item, list item, map or the menu
   type N TEXT       type TEXT into the entry N (what was there is replaced); N may be ""its placeholder""
   scroll N          scroll the list N to its end
   refresh N         pull the list N down to refresh it
@@ -170,6 +170,7 @@ namespace Phone
                 case RadioButton radio: radio.IsChecked = true; return;
                 case MasterDetailPage menu: menu.IsPresented = !menu.IsPresented; return;
                 case InputView input: input.Focus(); return;
+                case Xamarin.Forms.GoogleMaps.Map map: map.SendMapClicked(map.VisibleRegion?.Center ?? default); return;
             }
             var view = (View)target;
             switch (view.Parent)

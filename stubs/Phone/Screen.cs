@@ -130,7 +130,7 @@ namespace Phone
                     }
                     return;
             }
-            if (e.GetType().Name == "Map") { Line(depth, "map: " + DescribeMap(e)); return; }
+            if (e.GetType().Name == "Map") { Line(depth, $"[{Touch(e, "map")}] map: " + DescribeMap(e)); return; }
             if (mark != "")
             {
                 Line(depth, mark + Describe(e));

@@ -94,7 +94,7 @@ namespace Xamarin.Forms
             if (value is AppThemeValue theme) value = theme.Current;
             value = TypeConversion.ConvertTo(value, property.ReturnType);
             var old = GetValue(property);
-            bool same = Equals(old, value) && values.ContainsKey(property);
+            bool same = Equals(old, value);
             values[property] = value;
             if (same) return;
             property.Changed?.Invoke(this, old, value);
