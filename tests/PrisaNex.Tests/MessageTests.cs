@@ -70,24 +70,25 @@ namespace PrisaNex.Tests
             Assert.DoesNotContain(TestServer.Instance.Store.Messages, m => m.FromId == user.Id);
         }
 
-        // Opening an unread message marks it read on the server; back on the list it is no longer marked and the count is 0.
+        // Opening an unread message marks it read on the server; back on the list it is no longer marked, and the menu shows no count.
         [Fact]
         public void OpeningAMessageMarksItRead()
         {
             var user = TestServer.NewUser();
             var message = FromSupport(user, "Suspicious vehicle");
             var phone = SignIn(user);
-            phone.Do("tap Message");
+            Assert.Contains("(icon Message) Message 1\n", phone.Do("tap menu"));
+            phone.Do("tap Message 1");
             Assert.Equal(Color.LightGray, Messages(phone).ItemList.Single().BackColor);
 
             phone.Do("tap 4");
             Assert.IsType<MessageDetailsPage>(Screen.TopPage(phone.App));
-            SpinWait.SpinUntil(() => message.IsRead, 3000);
+            SpinWait.SpinUntil(() => Xamarin.Essentials.Preferences.Get("MessageUpdate", false), 3000);
             Assert.True(message.IsRead);
             phone.Do("back");
 
             Assert.Equal(Color.Transparent, Messages(phone).ItemList.Single().BackColor);
-            Assert.Equal("0", new rentaLix.ServiceConfiguration.WebServiceManager().MessageCount(user.Id).Result.Data);
+            Assert.Contains("(icon Message) Message\n", phone.Do("tap menu"));
         }
 
         // Delete on MessageDetailsPage, once confirmed, removes the message from the list and from the user's inbox.
