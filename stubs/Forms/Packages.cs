@@ -452,9 +452,16 @@ namespace Plugin.InAppBilling
 
             public Task DisconnectAsync() => Task.CompletedTask;
 
-            // The stand-in store has no catalogue: like a real store asked for ids it does not list, it answers with no products.
+            // The products that the app's store listing offers, with their prices in the phone's currency.
+            static readonly Dictionary<string, InAppBillingProduct> catalogue = new Dictionary<string, InAppBillingProduct>
+            {
+                ["tradesmanprisanex"] = new InAppBillingProduct { ProductId = "tradesmanprisanex", Name = "Tradesman", LocalizedPrice = "£4.99" },
+                ["commercialprisanex"] = new InAppBillingProduct { ProductId = "commercialprisanex", Name = "Commercial", LocalizedPrice = "£19.99" },
+            };
+
+            // Like a real store, it answers the asked ids that it lists and leaves out the others.
             public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-                Task.FromResult<IEnumerable<InAppBillingProduct>>(Array.Empty<InAppBillingProduct>());
+                Task.FromResult<IEnumerable<InAppBillingProduct>>(Array.ConvertAll(Array.FindAll(productIds, catalogue.ContainsKey), id => catalogue[id]));
 
             public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null)
             {

@@ -81,7 +81,7 @@ namespace rentaLix.Views
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold
             };
-            packageLabel.SetBinding(Label.TextProperty, "DisplayPackageName");
+            packageLabel.SetBinding(Label.TextProperty, "PackageDisplayName");
             stack.Children.Add(packageLabel);
 
             var paidAmountSpan = new Span
