@@ -1,6 +1,7 @@
 // The stand-in phone's main thread: the app's work runs here, one piece at a time, until it has finished.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Xamarin.Essentials;
@@ -11,6 +12,27 @@ namespace Phone
     {
         readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
         int operations;
+
+        // The app's requests to its server that have not had their answer yet: work that a command started, though the app
+        // may not wait for it (a view model's constructor that loads a list), so the screen waits for them too.
+        static int requests;
+        static MainLoop() => DiagnosticListener.AllListeners.Subscribe(new Watch<DiagnosticListener>(l =>
+        {
+            if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(new Watch<KeyValuePair<string, object>>(e =>
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
+                if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
+            }));
+        }));
+
+        sealed class Watch<T> : IObserver<T>
+        {
+            readonly Action<T> next;
+            public Watch(Action<T> next) => this.next = next;
+            public void OnNext(T value) => next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
+        }
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
@@ -43,7 +65,7 @@ namespace Phone
                     continue;
                 }
                 var settled = quiet.ElapsedMilliseconds >= 100;
-                if (settled && (Volatile.Read(ref operations) == 0 || MediaPicker.OpenFor != null)) return;
+                if (settled && (Volatile.Read(ref operations) == 0 && Volatile.Read(ref requests) == 0 || MediaPicker.OpenFor != null)) return;
                 if (quiet.ElapsedMilliseconds >= 3000) return;
             }
         }

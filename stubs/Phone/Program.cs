@@ -83,7 +83,8 @@ namespace Phone
             return screen.Render(app);
         }
 
-        public void Stop() => server?.Stop();
+        // The server's stop runs off the phone's main thread, which is not running its queue any more.
+        public void Stop() => System.Threading.Tasks.Task.Run(() => server?.Stop()).Wait();
 
         void Run(Action action)
         {

@@ -117,6 +117,9 @@ namespace Phone
                 case Image image:
                     if (mark != "") Line(depth, $"{mark}image {image.Source}");
                     return;
+                case FFImageLoading.Forms.CachedImage picture:
+                    if (mark != "" || picture.Source != null) Line(depth, $"{mark}picture {picture.Source}");
+                    return;
                 case ItemsView items:
                     Line(depth, $"[{Touch(e)}] list {e.StyleId} ({items.ItemViews.Count} items{(items is CollectionView || items is ListView ? ", 'scroll N' for more" : "")})");
                     if (items.ItemViews.Count == 0 && items.EmptyView is View empty) Walk(empty, depth + 1);
