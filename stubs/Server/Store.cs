@@ -94,7 +94,7 @@ namespace Server
                         Description = p.Description, UniqueID = p.UniqueID, IDNumber = p.IDNumber, Name = p.Name, Breed = p.Breed, Color = p.Color,
                         EquineID = p.EquineID, OldApp = p.OldApp, Created = u.Joined,
                     };
-                    for (int i = 0; i < (p.RecordType == 2 ? 4 : 2); i++) item.Pictures.Add(NewPicture(sample));
+                    for (int i = 0; i < (p.Pictures > 0 ? p.Pictures : p.RecordType == 2 ? 4 : 2); i++) item.Pictures.Add(NewPicture(sample));
                     if (p.Report != null)
                         item.Report = new LostReport { LostId = nextLost++, Status = p.Report == "Stolen" ? 2 : 1, At = now.AddDays(-p.ReportedDaysAgo) };
                     Possessions.Add(item);
@@ -286,5 +286,7 @@ namespace Server
         public string Maker { get; set; } public string Model { get; set; } public string Description { get; set; } public string UniqueID { get; set; }
         public string IDNumber { get; set; } public string Name { get; set; } public string Breed { get; set; } public string Color { get; set; } public string EquineID { get; set; }
         public bool OldApp { get; set; } public string Report { get; set; } public int ReportedDaysAgo { get; set; }
+        /// <summary>How many pictures it has, when not the full set (the old app kept one).</summary>
+        public int Pictures { get; set; }
     }
 }
