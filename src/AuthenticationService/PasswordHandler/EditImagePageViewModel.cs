@@ -159,6 +159,9 @@ namespace rentaLix.ViewModels
             if (parameters.Count != 0)
             {
                 Items.Clear();
+                // A possession with one picture gets an empty second slot, as Next asks for two.
+                var pictures = (parameters["PersonalModel"] ?? parameters["ToolModel"] ?? parameters["TackModel"]) is SaveTackModel one ? one.ImageList : (parameters["PetModel"] as HorseListModel)?.HorseImageList;
+                if (pictures?.Count == 1) pictures.Add(new ImagePathList());
                 if (parameters["PersonalModel"] is SaveTackModel)
                 {
                     Ttype = Constants.GenericToolType.Personal;
