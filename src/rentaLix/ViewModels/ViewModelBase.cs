@@ -336,6 +336,7 @@ namespace rentaLix.ViewModels
                                     data.AppName = AppNames.PrisaNex;
                                     ToolImages = new List<ImagePathList>();
                                     ToolImages.Add(new ImagePathList { ImageData = JsonConvert.DeserializeObject<byte[]>(data.FirstImageStr) });
+                                    if (data.SecondImageStr != null) // null when it was saved with one picture
                                     ToolImages.Add(new ImagePathList { ImageData = JsonConvert.DeserializeObject<byte[]>(data.SecondImageStr) });
                                     data.ImageList = ToolImages.ToList();
                                     var response = await webServiceManager.SaveTack(data);
