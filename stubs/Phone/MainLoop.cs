@@ -66,7 +66,7 @@ namespace Phone
                 }
                 var settled = quiet.ElapsedMilliseconds >= 100;
                 if (settled && (Volatile.Read(ref operations) == 0 && Volatile.Read(ref requests) == 0 || MediaPicker.OpenFor != null)) return;
-                if (quiet.ElapsedMilliseconds >= 3000) return;
+                if (quiet.ElapsedMilliseconds >= (Volatile.Read(ref requests) > 0 ? 15000 : 3000)) return;
             }
         }
     }
