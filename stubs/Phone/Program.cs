@@ -175,11 +175,11 @@ namespace Phone
             switch (view.Parent)
             {
                 case ListView list:
-                    list.SelectedItem = null;
+                    if (list.SelectedItem != null) list.SelectedItem = null;   // a real list raises no change for a value it already has
                     list.SelectedItem = view.BindingContext;
                     break;
                 case CollectionView collection when collection.SelectionMode != SelectionMode.None:
-                    collection.SelectedItem = null;
+                    if (collection.SelectedItem != null) collection.SelectedItem = null;
                     collection.SelectedItem = view.BindingContext;
                     break;
             }
