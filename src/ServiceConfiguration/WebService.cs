@@ -47,6 +47,8 @@ namespace rentaLix.ServiceConfiguration
         {
             try
             {
+                // An answer over the network never comes before the caller's next step (a loopback server can answer at once).
+                await Task.Yield();
                 using (request)
                 {
                     string token = Preferences.Get("access_token", "");
