@@ -240,7 +240,7 @@ namespace rentaLix.ViewModels
                 {
                     if (string.IsNullOrWhiteSpace(_Email) || string.IsNullOrEmpty(_Email))
                     {
-                        IsEmail = false;
+                        IsEmail = true;
                         EmailMessage = AppResources.PleaseEnterEmail;
                     }
                     else if (System.Text.RegularExpressions.Regex.IsMatch(_Email, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
@@ -479,6 +479,7 @@ namespace rentaLix.ViewModels
                         countryId = int.Parse(CountryList.Where(y => y.Text == Country).FirstOrDefault().Value);
                         await GetCountryCode(countryId);
                         WatchOrganizer = null;
+                        OrganizationList.Clear();
                     }));
 
                 });
@@ -564,6 +565,8 @@ namespace rentaLix.ViewModels
                     if (result.ErrorCode == 0)
                     {
                         Preferences.Set("UserUpdate", true);
+                        rentaLix.Helpers.CommanHelper.EmergencyNo1 = CountryCode + EmergencyNo1;
+                        rentaLix.Helpers.CommanHelper.EmergencyNo2 = CountryCode + EmergencyNo2;
                         await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Success, AppResources.profileisupdated, () =>
                         {
                             _navigationService.GoBackAsync();

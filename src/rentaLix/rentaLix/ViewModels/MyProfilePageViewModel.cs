@@ -297,11 +297,12 @@ namespace rentaLix.ViewModels
                                     await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, AppResources.Your_account_deleted, null, null), true);
                                     Preferences.Set("Username", "");
                                     Preferences.Set("Password", "");
-                                    await _navigationService.NavigateAsync("/DashBoardPage/NavigationPage/LoginPage");
+                                    Preferences.Set("access_token", "");
+                                    await _navigationService.NavigateAsync("/NavigationPage/LoginPage");
                                 }
                                 else
                                 {
-                                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.OK, null, null), true);
+                                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, response.ErrorMessage, null, null), true);
                                 }
 
                             }), true);
