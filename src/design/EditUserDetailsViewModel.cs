@@ -565,8 +565,8 @@ namespace rentaLix.ViewModels
                     if (result.ErrorCode == 0)
                     {
                         Preferences.Set("UserUpdate", true);
-                        rentaLix.Helpers.CommanHelper.EmergencyNo1 = result.Data.EmergencyNo1;
-                        rentaLix.Helpers.CommanHelper.EmergencyNo2 = result.Data.EmergencyNo2;
+                        rentaLix.Helpers.CommanHelper.EmergencyNo1 = CountryCode + EmergencyNo1;
+                        rentaLix.Helpers.CommanHelper.EmergencyNo2 = CountryCode + EmergencyNo2;
                         await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Success, AppResources.profileisupdated, () =>
                         {
                             _navigationService.GoBackAsync();

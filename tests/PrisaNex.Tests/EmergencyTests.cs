@@ -75,13 +75,13 @@ namespace PrisaNex.Tests
             Assert.DoesNotContain(TestServer.Instance.Store.Alerts, a => a.UserId == user.Id);
 
             phone.Do("tap OK");
-            phone.Do("type \"Emergency number 1\" 07700900411");
-            phone.Do("type \"Emergency number 2\" 07700900412");
+            phone.Do("type \"Emergency number 1\" 7700900411");
+            phone.Do("type \"Emergency number 2\" 7700900412");
             phone.Do("tap Update");
             phone.Do("tap OK");
             screen = Do(phone, "tap Test Emergency");
 
-            Assert.Contains("[phone] calling 07700900411", screen);
+            Assert.Contains("[phone] calling +447700900411", screen);
             Assert.Contains("popup W3WPopup", screen);
         }
 
