@@ -40,7 +40,8 @@ namespace Xamarin.Forms
         readonly List<Element> logicalChildren = new List<Element>();
 
         public string StyleId { get; set; }
-        public string ClassId { get; set; }
+        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
+        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string AutomationId { get; set; }
         internal NameScope NameScope { get; set; }
 
