@@ -14,7 +14,7 @@ namespace PrisaNex.Tests
     // Issue 8: the menu, home, profile, edit details and delete account, from the phone after signing in.
     public class AccountTests
     {
-        static Phone.Session SignIn(User user, bool askTwoStep = false)
+        internal static Phone.Session SignIn(User user, bool askTwoStep = false)
         {
             HomePageViewModel.IsFisrtTime = !askTwoStep;
             var phone = TestServer.StartPhone(out _);

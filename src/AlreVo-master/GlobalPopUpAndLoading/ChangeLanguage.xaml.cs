@@ -17,8 +17,8 @@ namespace rentaLix.GlobalPopUpAndLoading
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChangeLanguage : PopupPage, INotifyPropertyChanged
     {
-        string Language = string.Empty;
-        string Lang_code = string.Empty;
+        string Language = Preferences.Get("Country", "English");
+        string Lang_code = Preferences.Get("CountryCode", "");
 
         Action _action;
         public ChangeLanguage(List<CSelectItem> data, Action action)

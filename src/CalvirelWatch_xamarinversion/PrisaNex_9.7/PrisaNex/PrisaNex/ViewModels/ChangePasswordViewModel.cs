@@ -413,6 +413,7 @@ namespace rentaLix.ViewModels
                                     {
                                         Preferences.Set("ChangeUserName", Preferences.Get("Username", ""));
                                         Preferences.Set("ChangePassword", Password);
+                                        Preferences.Set("Password", Password);
 
                                         await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.Yourpasswordhasbeenchanged, async () =>
                                         {
