@@ -22,15 +22,6 @@ namespace PrisaNex.Tests
         }
 
         // The phone, signed in as the user, on HomePage with the two-step reminder put off.
-        internal static Phone.Session SignIn(User user)
-        {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
-            return phone;
-        }
 
         // From the dashboard's shortcut to the add page, a picture handed over on each tile (by the number of its icon).
         internal static void TakePictures(Phone.Session phone, string shortcut, string[] pictures, params int[] tiles)
@@ -51,7 +42,7 @@ namespace PrisaNex.Tests
         public void AToolIsSavedWithItsPictures()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             string front = Picture("drill front"), back = Picture("drill back");
 
             TakePictures(phone, "Tool", new[] { front, back }, 3, 6);
@@ -79,7 +70,7 @@ namespace PrisaNex.Tests
         public void AHorseIsSavedWithFourPictures()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             var pictures = new[] { "near side", "off side", "head", "freeze mark" }.Select(Picture).ToArray();
 
             TakePictures(phone, "Horses", pictures, 3, 6, 10, 14);
@@ -101,7 +92,7 @@ namespace PrisaNex.Tests
         public void MissingPicturesAndFieldsAreRefused()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             string one = Picture("one"), two = Picture("two");
 
             TakePictures(phone, "Horses", new[] { one }, 3);
@@ -141,7 +132,7 @@ namespace PrisaNex.Tests
             var store = TestServer.Instance.Store;
             Picture kept;
             lock (store) store.Possessions.Add(new Possession { Id = store.NewPossessionId(), OwnerId = user.Id, RecordType = 1, TypeId = 5, Description = "Trailer", UniqueID = "Etched", Pictures = { (kept = store.NewPicture(Encoding.UTF8.GetBytes("old trailer"))) } });
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
 
             phone.Do("tap menu");
             phone.Do("tap My Possessions");

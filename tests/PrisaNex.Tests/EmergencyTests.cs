@@ -8,16 +8,6 @@ namespace PrisaNex.Tests
 {
     public class EmergencyTests
     {
-        static Phone.Session SignedIn(User user)
-        {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
-            return phone;
-        }
-
         // What the phone prints (dialling, texts) while it carries out a command, with the screen after it.
         static string Do(Phone.Session phone, string command)
         {
@@ -39,7 +29,7 @@ namespace PrisaNex.Tests
         {
             var user = TestServer.NewUser();
             (user.EmergencyNo1, user.EmergencyNo2) = ("7700900301", "7700900302");
-            var phone = SignedIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Emergency");
             phone.Do("gps 53.4808 -2.2426");
 
@@ -67,7 +57,7 @@ namespace PrisaNex.Tests
         {
             var user = TestServer.NewUser();
             (user.Address, user.PostCode) = ("1 Mill Lane, Salisbury", "SP1 1AA");
-            var phone = SignedIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Emergency");
             var screen = Do(phone, "tap Test Emergency");
             Assert.Contains("please add your first emergency number and second emergency number", screen);
@@ -96,7 +86,7 @@ namespace PrisaNex.Tests
                 var m = store.Post(Store.Support, user.Id, 1, "Seen your saddle", "At the market.");
                 (m.Lat, m.Lon) = (51.0688m, -1.7945m);
             }
-            var phone = SignedIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Message");
             phone.Do("tap 4");
 

@@ -13,16 +13,6 @@ namespace PrisaNex.Tests
 {
     public class MessageTests
     {
-        static Phone.Session SignIn(User user)
-        {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
-            return phone;
-        }
-
         static MessageViewModel Messages(Phone.Session phone) => (MessageViewModel)Screen.TopPage(phone.App).BindingContext;
 
         static Message FromSupport(User user, string title) => TestServer.Instance.Store.Post(Store.Support, user.Id, 3, title, "Registration AB12 CDE.");
@@ -34,7 +24,7 @@ namespace PrisaNex.Tests
             var user = TestServer.NewUser();
             var picture = Path.GetTempFileName();
             File.WriteAllText(picture, "screenshot");
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Message");
             phone.Do("tap 2");
             phone.Do("tap 2");
@@ -57,7 +47,7 @@ namespace PrisaNex.Tests
         public void SupportMessageNeedsSubjectAndText()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Message");
             phone.Do("tap 2");
 
@@ -76,7 +66,7 @@ namespace PrisaNex.Tests
         {
             var user = TestServer.NewUser();
             var message = FromSupport(user, "Suspicious vehicle");
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             Assert.Contains("(icon Message) Message 1\n", phone.Do("tap menu"));
             phone.Do("tap Message 1");
             Assert.Equal(Color.LightGray, Messages(phone).ItemList.Single().BackColor);
@@ -97,7 +87,7 @@ namespace PrisaNex.Tests
         {
             var user = TestServer.NewUser();
             var message = FromSupport(user, "Suspicious vehicle");
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Message");
             phone.Do("tap 4");
             phone.Do("tap 2");
@@ -115,7 +105,7 @@ namespace PrisaNex.Tests
         {
             var user = TestServer.NewUser();
             for (var i = 0; i < 25; i++) FromSupport(user, "Note " + i);
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap Message");
             Assert.Equal(20, Messages(phone).ItemList.Count);
 

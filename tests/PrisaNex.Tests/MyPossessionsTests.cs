@@ -30,11 +30,7 @@ namespace PrisaNex.Tests
         // Signed in, on My Possessions.
         static Phone.Session MyPossessions(User user, out string screen)
         {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
+            var phone = TestServer.SignIn(user);
             screen = phone.Do("tap My Possessions");
             return phone;
         }

@@ -16,7 +16,7 @@ namespace PrisaNex.Tests
     {
         static Phone.Session SignInAndGoOffline(Server.User user)
         {
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             App.Database.DeleteAllAsync<LocalDBIndexModel>().Wait();
             phone.Do("offline");
             return phone;

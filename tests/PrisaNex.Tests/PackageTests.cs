@@ -13,16 +13,6 @@ namespace PrisaNex.Tests
 {
     public class PackageTests
     {
-        static Phone.Session SignIn(User user)
-        {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
-            return phone;
-        }
-
         // My Account -> "Update subscription" opens SubscriptionPage with the packages and the store's prices.
         static string OpenPackages(Phone.Session phone)
         {
@@ -36,7 +26,7 @@ namespace PrisaNex.Tests
         public void UnpaidPurchaseLeavesThePackage()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             var screen = OpenPackages(phone);
             Assert.Contains("Price : £4.99", screen);
             Assert.Contains("Total images : Unlimited", screen);
@@ -54,7 +44,7 @@ namespace PrisaNex.Tests
         public void StorePurchaseUpgradesThePackage()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             OpenPackages(phone);
             CrossInAppBilling.NextPurchase = id => new InAppBillingPurchase
             {
@@ -77,7 +67,7 @@ namespace PrisaNex.Tests
         public void AccessKeyIsCheckedBeforeAndByTheServer()
         {
             var user = TestServer.NewUser();
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
             OpenPackages(phone);
 
             Assert.Contains("Please enter Access Key", phone.Do("tap Submit"));
@@ -101,7 +91,7 @@ namespace PrisaNex.Tests
             }
             var picture = Path.GetTempFileName();
             File.WriteAllText(picture, "photo");
-            var phone = SignIn(user);
+            var phone = TestServer.SignIn(user);
 
             phone.Do("tap My Possessions");
             var possessions = (MyPossessionsPageViewModel)Screen.TopPage(phone.App).BindingContext;

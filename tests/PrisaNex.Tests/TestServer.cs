@@ -47,6 +47,17 @@ namespace PrisaNex.Tests
             return phone;
         }
 
+        // The phone with the app signed in as the user, past HomePage's two-step question.
+        public static Phone.Session SignIn(User user)
+        {
+            var phone = StartPhone(out _);
+            phone.Do($"type uname {user.UserName}");
+            phone.Do($"type password {user.Password}");
+            phone.Do("tap Login");
+            phone.Do("tap Do it later");
+            return phone;
+        }
+
         // The password, or the six-digit code, that the server's mail stand-in last sent to an address.
         public static string MailedPassword(string email)
             => Regex.Match(Instance.Outbox.LastTo(email).Body, @"password is (\S+)").Groups[1].Value;

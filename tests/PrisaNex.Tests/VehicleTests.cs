@@ -8,16 +8,6 @@ namespace PrisaNex.Tests
 {
     public class VehicleTests
     {
-        static Phone.Session SignedIn(User user)
-        {
-            var phone = TestServer.StartPhone(out _);
-            phone.Do($"type uname {user.UserName}");
-            phone.Do($"type password {user.Password}");
-            phone.Do("tap Login");
-            phone.Do("tap Do it later");
-            return phone;
-        }
-
         static string Photo(string text)
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
@@ -32,7 +22,7 @@ namespace PrisaNex.Tests
         public void PlateReadCheckedAndSaved()
         {
             var user = TestServer.NewUser();
-            var phone = SignedIn(user);
+            var phone = TestServer.SignIn(user);
 
             phone.Do("tap ANPR");
             phone.Do("tap OK");
@@ -57,7 +47,7 @@ namespace PrisaNex.Tests
         public void UnreadPlateIsTypedAndNeedsNotesWithoutARecord()
         {
             var user = TestServer.NewUser();
-            var phone = SignedIn(user);
+            var phone = TestServer.SignIn(user);
             phone.Do("tap ANPR");
             phone.Do("tap OK");
             var screen = phone.Do("picture " + Photo("a hedge"));
@@ -100,7 +90,7 @@ namespace PrisaNex.Tests
             var store = TestServer.Instance.Store;
             var owner = TestServer.NewUser();
             var item = Reported(store, owner, 5, "Silver pocket watch");
-            var phone = SignedIn(TestServer.NewUser());
+            var phone = TestServer.SignIn(TestServer.NewUser());
             phone.Do("tap Dodgy Gear");
             phone.Do("tap 2");
             phone.Do("tap Personal");
@@ -131,7 +121,7 @@ namespace PrisaNex.Tests
             var tools = Enumerable.Range(0, 45).Select(i => Reported(store, owner, 3, "drill " + i)).ToList();
             try
             {
-                var phone = SignedIn(TestServer.NewUser());
+                var phone = TestServer.SignIn(TestServer.NewUser());
                 phone.Do("tap Dodgy Gear");
                 phone.Do("scroll list");
                 phone.Do("scroll list");
