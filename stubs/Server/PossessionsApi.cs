@@ -104,12 +104,16 @@ namespace Server
 
             // Pictures: new content (ImageData) replaces the picture of the same ImageID or is added; an ImageID without data keeps
             // that picture; a picture not named is removed. A new record's pictures are all new, whatever their ImageID.
+            // An entry with neither ImageID nor data (an edit saved offline) keeps the record's picture in its place.
             var old = id == 0 ? new Dictionary<int, Picture>() : p.Pictures.ToDictionary(x => x.ImageID);
             var plan = new List<(int ImageID, byte[] Data, Picture Keep)>();
+            int place = 0;
             foreach (var o in r.Objects(horseFamily ? "HorseImageList" : "ImageList"))
             {
                 var data = Req.Binary(Req.Field(o, "ImageData"));
-                var was = old.GetValueOrDefault(Req.Num(Req.Field(o, "ImageID")) ?? 0);
+                int imageId = Req.Num(Req.Field(o, "ImageID")) ?? 0;
+                var was = imageId == 0 && data is not { Length: > 0 } ? p.Pictures.ElementAtOrDefault(place) : old.GetValueOrDefault(imageId);
+                place++;
                 if (was != null && plan.Any(x => x.Keep == was || x.ImageID == was.ImageID)) was = null;
                 if (data is { Length: > 0 }) plan.Add((was?.ImageID ?? 0, data, null));
                 else if (was != null) plan.Add((was.ImageID, null, was));

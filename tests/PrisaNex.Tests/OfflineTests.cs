@@ -64,6 +64,39 @@ namespace PrisaNex.Tests
             Assert.Equal(0, App.Database.Table<LocalDBIndexModel>().CountAsync().Result);
         }
 
+        // An edit saved offline holds no pictures of its own: the upload keeps the record's pictures, and the edit counts none.
+        [Fact]
+        public void AnEditSavedOfflineIsUploadedWithTheRecordsPictures()
+        {
+            var user = TestServer.NewUser();
+            var store = TestServer.Instance.Store;
+            var trailer = new Server.Possession { Id = store.NewPossessionId(), OwnerId = user.Id, RecordType = 1, TypeId = 5, Description = "Trailer", UniqueID = "Etched" };
+            trailer.Pictures.AddRange(new[] { "near side", "off side" }.Select(p => store.NewPicture(Encoding.UTF8.GetBytes(p))));
+            var pictures = trailer.Pictures.ToArray();
+            lock (store) store.Possessions.Add(trailer);
+            var phone = TestServer.SignIn(user);
+            App.Database.DeleteAllAsync<LocalDBIndexModel>().Wait();
+            try
+            {
+                phone.Do("tap My Possessions");
+                phone.Do("tap 3");
+                phone.Do("tap 3");
+                phone.Do("offline");
+                var used = Xamarin.Essentials.Preferences.Get("Totl_Tool_Used", 0);
+                phone.Do("type \"Enter description\" Trailer, new floor");
+                Assert.Contains("Tack details are saved in Local db", phone.Do("tap Update"));
+                Assert.Equal(used, Xamarin.Essentials.Preferences.Get("Totl_Tool_Used", 0));
+                phone.Do("tap OK");
+                phone.Do("tap Local Data");
+                phone.Do("online");
+                Assert.Contains("No data found in local db", phone.Do("tap Upload Data On Server"));
+            }
+            finally { phone.Do("online"); }
+
+            Assert.Equal("Trailer, new floor", trailer.Description);
+            Assert.Equal(pictures, trailer.Pictures);
+        }
+
         // A row saved with one picture is uploaded with it, and the rows after it are uploaded too.
         [Fact]
         public void ARowWithOnePictureDoesNotStopTheUpload()

@@ -417,7 +417,7 @@ namespace rentaLix.ViewModels
                               {
                                   int res = Preferences.Get("Totl_Tool_Used", 0);
                                   res = res + 2;
-                                  Preferences.Set("Totl_Tool_Used", res);
+                                  if (PetDetailID == 0) Preferences.Set("Totl_Tool_Used", res);
                                   await PopupNavigation.Instance.PushAsync(new AlertPop_Up((AppResources.Success), (PetDetailID == 0 ? AppResources.PetdetailSave : AppResources.PetdetailUpdated), new Action(async delegate { await _navigationService.NavigateAsync("/DashBoardPage/NavigationPage/HomePage"); }), null), true);
 
                               }
@@ -437,7 +437,7 @@ namespace rentaLix.ViewModels
                               {
                                   int res = Preferences.Get("Totl_Tool_Used", 0);
                                   res = res + 2;
-                                  Preferences.Set("Totl_Tool_Used", res);
+                                  if (PetDetailID == 0) Preferences.Set("Totl_Tool_Used", res);
                                   LocalDBIndexModel localDBIndexModel = new LocalDBIndexModel();
                                   localDBIndexModel.Type = 4;
                                   localDBIndexModel.TypeStr = "Pet";

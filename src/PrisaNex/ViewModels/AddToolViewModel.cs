@@ -358,7 +358,7 @@ namespace rentaLix.ViewModels
                         {
                             var toolUsed = Preferences.Get("Totl_Tool_Used", 0);
                             toolUsed = toolUsed + 2;
-                            Preferences.Set("Totl_Tool_Used", toolUsed);
+                            if (TackID == 0) Preferences.Set("Totl_Tool_Used", toolUsed);
                             await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.Tool_details_have_been_saved, async () =>
                             {
                                 await _navigationService.NavigateAsync($"/DashBoardPage/NavigationPage/HomePage");
@@ -384,7 +384,7 @@ namespace rentaLix.ViewModels
                         {
                             var toolUsed = Preferences.Get("Totl_Tool_Used", 0);
                             toolUsed = toolUsed + 2;
-                            Preferences.Set("Totl_Tool_Used", toolUsed);
+                            if (TackID == 0) Preferences.Set("Totl_Tool_Used", toolUsed);
                             // to Crate index to Local Db ////
                             var data = new LocalDBIndexModel
                             {

@@ -403,7 +403,7 @@ namespace rentaLix.ViewModels
                                 {
                                     var ImageCount = Preferences.Get("Totl_Tool_Used", 0);
                                     ImageCount += 2;
-                                    Preferences.Set("Totl_Tool_Used", ImageCount);
+                                    if (TackID == 0) Preferences.Set("Totl_Tool_Used", ImageCount);
                                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.Personal_details_have_been_saved, async () => {
                                        await _navigationService.NavigateAsync("/DashBoardPage/NavigationPage/HomePage");
                                    }));
@@ -424,7 +424,7 @@ namespace rentaLix.ViewModels
                                 {
                                     var ImageCount = Preferences.Get("Totl_Tool_Used", 0);
                                     ImageCount += 2;
-                                    Preferences.Set("Totl_Tool_Used", ImageCount);
+                                    if (TackID == 0) Preferences.Set("Totl_Tool_Used", ImageCount);
                                     var indexModel = new LocalDBIndexModel()
                                     {
                                         Type = 5,

@@ -416,7 +416,7 @@ namespace rentaLix.ViewModels
                         {
                             int totl_tool_count = Preferences.Get("Totl_Tool_Used", 0);
                             totl_tool_count = totl_tool_count + 2;
-                            Preferences.Set("Totl_Tool_Used", totl_tool_count);
+                            if (this.TackID == 0) Preferences.Set("Totl_Tool_Used", totl_tool_count);
                             await PopupNavigation.Instance.PushAsync(new AlertPop_Up(PrisaNex.AppResource.AppResources.Success, PrisaNex.AppResource.AppResources.Tackdetailsaresaved, async () => { await _navigationService.NavigateAsync($"/{nameof(DashBoardPage)}/NavigationPage/{nameof(HomePage)}"); }));
                         }
                         else
@@ -435,7 +435,7 @@ namespace rentaLix.ViewModels
                         {
                             int totl_tool_count = Preferences.Get("Totl_Tool_Used", 0);
                             totl_tool_count = totl_tool_count + 2;
-                            Preferences.Set("Totl_Tool_Used", totl_tool_count);
+                            if (this.TackID == 0) Preferences.Set("Totl_Tool_Used", totl_tool_count);
 
                             PrisaNex.Model.LocalDBIndexModel indexmodel = new PrisaNex.Model.LocalDBIndexModel();
                             indexmodel.Type = 1;

@@ -388,7 +388,7 @@ namespace rentaLix.ViewModels
                         {
                             int Totl_Tool_Used = Preferences.Get("Totl_Tool_Used",0);
                             Totl_Tool_Used = Totl_Tool_Used + 4;
-                            Preferences.Set("Totl_Tool_Used", Totl_Tool_Used);
+                            if (HorseDetailID == 0) Preferences.Set("Totl_Tool_Used", Totl_Tool_Used);
                             await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, HorseDetailID == 0 ? AppResources.HorsedetailSave : AppResources.HorsedetailUpdated, async () =>
                             {
                                 await _navigationService.NavigateAsync("/DashBoardPage/NavigationPage/HomePage");
@@ -410,7 +410,7 @@ namespace rentaLix.ViewModels
                         {
                             int Totl_Tool_Used = Preferences.Get("Totl_Tool_Used",0);
                             Totl_Tool_Used = Totl_Tool_Used + 4;
-                            Preferences.Set("Totl_Tool_Used", Totl_Tool_Used);
+                            if (HorseDetailID == 0) Preferences.Set("Totl_Tool_Used", Totl_Tool_Used);
                             LocalDBIndexModel index = new LocalDBIndexModel();
                             index.Type = 2;
                             index.TypeStr = "Horse";
