@@ -39,7 +39,8 @@ namespace Phone
     {
         public const string Help = @"Commands (N is the number shown before a thing on the screen, or its text or name):
   tap N             touch a button, link, check box, radio button, toolbar item, list item, map or the menu
-  type N TEXT       type TEXT into the entry N (what was there is replaced); N may be ""its placeholder""
+  type N TEXT       type TEXT into the entry N (what was there is replaced, and no more than it takes);
+                    N may be ""its placeholder""
   scroll N          scroll the list N to its end
   refresh N         pull the list N down to refresh it
   back              the phone's back key
@@ -122,7 +123,8 @@ namespace Phone
                     if (screen.Find(parts[0]) is InputView input)
                     {
                         input.Focus();
-                        input.Text = parts.Length > 1 ? parts[1] : "";
+                        var text = parts.Length > 1 ? parts[1] : "";
+                        input.Text = text.Substring(0, Math.Min(text.Length, input.MaxLength)); // a keyboard stops at MaxLength
                         input.Unfocus();
                     }
                     else Console.WriteLine("(that is not an entry)");

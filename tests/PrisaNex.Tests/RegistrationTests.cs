@@ -11,6 +11,7 @@ namespace PrisaNex.Tests
         static Phone.Session OpenForm()
         {
             var phone = TestServer.StartPhone(out _);
+            phone.Do("type password Horses2024");
             phone.Do("tap Sign up");
             phone.Do("tap Continue");
             return phone;
@@ -26,7 +27,8 @@ namespace PrisaNex.Tests
             phone.Do("type \"Mobile *\" 07700900123");
         }
 
-        // Sign up on RegistrationPage (country, organisation accepted), back on LoginPage with the new user ID; the mailed password signs in.
+        // Sign up on RegistrationPage (country, organisation, access key accepted), back on LoginPage with the new user ID and no
+        // password; the mailed password signs in.
         [Fact]
         public void RegisterThenSignInWithTheMailedPassword()
         {
@@ -38,13 +40,16 @@ namespace PrisaNex.Tests
             Assert.Contains("+44", phone.Do("tap United Kingdom"));
             Assert.Contains("Cardiff Tool Watch", phone.Do("type \"Organisation code\" CTW002"));
             phone.Do("tap Accept");
+            Assert.Contains("entry : STAND2GO", phone.Do("type \"Access Key\" STAND2GOPLUS"));
             Assert.Contains("popup AlertPop_Up", phone.Do("tap Save"));
             var screen = phone.Do("tap OK");
 
             Assert.IsType<LoginPage>(Screen.TopPage(phone.App));
             var user = TestServer.Instance.Store.Users.Find(u => u.Email == email);
             Assert.Equal("Cardiff Tool Watch", user.Organisation);
+            Assert.Equal(2, user.PackageId);
             Assert.Contains("entry uname: " + user.UserName, screen);
+            Assert.Contains("entry password: (Password)", screen);
             phone.Do($"type password {TestServer.MailedPassword(email)}");
             phone.Do("tap Login");
             phone.Do("tap OK");

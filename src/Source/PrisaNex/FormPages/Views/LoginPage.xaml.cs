@@ -20,6 +20,7 @@ namespace rentaLix.Views
             if (Preferences.Get("FromSignup", true))
             {
                 uname.Text = Preferences.Get("Username", "");
+                password.Text = "";
                 password.Focus();
                 Preferences.Set("FromSignup", false);
             }
