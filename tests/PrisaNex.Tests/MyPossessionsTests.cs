@@ -10,7 +10,7 @@ namespace PrisaNex.Tests
     public class MyPossessionsTests
     {
         // A possession of the user's own, put in the server's store as adding it would (record type, its type and two pictures).
-        static Possession Own(User user, int recordType, string description)
+        internal static Possession Own(User user, int recordType, string description)
         {
             var store = TestServer.Instance.Store;
             lock (store)

@@ -69,11 +69,8 @@ namespace PrisaNex.Tests
         public void AnEditSavedOfflineIsUploadedWithTheRecordsPictures()
         {
             var user = TestServer.NewUser();
-            var store = TestServer.Instance.Store;
-            var trailer = new Server.Possession { Id = store.NewPossessionId(), OwnerId = user.Id, RecordType = 1, TypeId = 5, Description = "Trailer", UniqueID = "Etched" };
-            trailer.Pictures.AddRange(new[] { "near side", "off side" }.Select(p => store.NewPicture(Encoding.UTF8.GetBytes(p))));
+            var trailer = MyPossessionsTests.Own(user, 1, "Trailer");
             var pictures = trailer.Pictures.ToArray();
-            lock (store) store.Possessions.Add(trailer);
             var phone = TestServer.SignIn(user);
             App.Database.DeleteAllAsync<LocalDBIndexModel>().Wait();
             try
