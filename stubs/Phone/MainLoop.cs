@@ -16,12 +16,13 @@ namespace Phone
         // The app's requests to its server that have not had their answer yet: work that a command started, though the app
         // may not wait for it (a view model's constructor that loads a list), so the screen waits for them too.
         static int requests;
+        static long answered;
         static MainLoop() => DiagnosticListener.AllListeners.Subscribe(new Watch<DiagnosticListener>(l =>
         {
             if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(new Watch<KeyValuePair<string, object>>(e =>
             {
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
-                if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
+                if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Volatile.Write(ref answered, Stopwatch.GetTimestamp()); Interlocked.Decrement(ref requests); }
             }));
         }));
 
@@ -50,7 +51,8 @@ namespace Phone
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
 
-        // Runs what is queued until nothing is left and no async work is open; work that waits on the user
+        // Runs what is queued until nothing is left, no async work is open, no pool work is queued and the last answer
+        // has had 100 ms to be taken in (a view model sets what it read on a pool thread); work that waits on the user
         // (the camera, a popup's answer) or that stays silent for a while no longer holds the screen back.
         public void RunUntilIdle()
         {
@@ -64,7 +66,8 @@ namespace Phone
                     quiet.Restart();
                     continue;
                 }
-                var settled = quiet.ElapsedMilliseconds >= 100;
+                var settled = quiet.ElapsedMilliseconds >= 100 && ThreadPool.PendingWorkItemCount == 0
+                    && Stopwatch.GetElapsedTime(Volatile.Read(ref answered)).TotalMilliseconds >= 100;
                 if (settled && (Volatile.Read(ref operations) == 0 && Volatile.Read(ref requests) == 0 || MediaPicker.OpenFor != null)) return;
                 if (quiet.ElapsedMilliseconds >= (Volatile.Read(ref requests) > 0 ? 15000 : 3000)) return;
             }
