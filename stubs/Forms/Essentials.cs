@@ -11,20 +11,52 @@ namespace Xamarin.Essentials
     /// <summary>Key/value settings kept in preferences.json in the app's data folder (LocalApplicationData/PrisaNex).</summary>
     public static class Preferences
     {
-        static readonly object gate = new object();
-        static JObject values; // loaded on first use
-        static string filePath;
+        static readonly ValuesFile file = new ValuesFile("preferences.json");
 
-        public static string Get(string key, string defaultValue) => Read(key, defaultValue);
-        public static int Get(string key, int defaultValue) => Read(key, defaultValue);
-        public static bool Get(string key, bool defaultValue) => Read(key, defaultValue);
+        public static string Get(string key, string defaultValue) => file.Read(key, defaultValue);
+        public static int Get(string key, int defaultValue) => file.Read(key, defaultValue);
+        public static bool Get(string key, bool defaultValue) => file.Read(key, defaultValue);
 
         /// <summary>As on the phone, setting a string key to null removes it.</summary>
-        public static void Set(string key, string value) => Write(key, value == null ? null : new JValue(value));
-        public static void Set(string key, int value) => Write(key, new JValue(value));
-        public static void Set(string key, bool value) => Write(key, new JValue(value));
+        public static void Set(string key, string value) => file.Write(key, value == null ? null : new JValue(value));
+        public static void Set(string key, int value) => file.Write(key, new JValue(value));
+        public static void Set(string key, bool value) => file.Write(key, new JValue(value));
+    }
 
-        static T Read<T>(string key, T defaultValue)
+    /// <summary>
+    /// The phone's keystore-backed storage. The stand-in encrypts nothing: it keeps the values apart from the
+    /// preferences, in secure_storage.json in the app's data folder.
+    /// </summary>
+    public static class SecureStorage
+    {
+        static readonly ValuesFile file = new ValuesFile("secure_storage.json");
+
+        /// <summary>The value, or null when none is stored.</summary>
+        public static Task<string> GetAsync(string key) => Task.FromResult(file.Read<string>(key, null));
+
+        public static Task SetAsync(string key, string value)
+        {
+            if (value == null)
+                throw new ArgumentNullException(nameof(value));
+            file.Write(key, new JValue(value));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>True when a value was stored under the key.</summary>
+        public static bool Remove(string key) => file.Write(key, null);
+    }
+
+    /// <summary>A JSON object of values kept in a file of the app's data folder.</summary>
+    class ValuesFile
+    {
+        readonly object gate = new object();
+        readonly string fileName;
+        JObject values; // loaded on first use
+        string filePath;
+
+        public ValuesFile(string fileName) => this.fileName = fileName;
+
+        public T Read<T>(string key, T defaultValue)
         {
             lock (gate)
             {
@@ -42,11 +74,13 @@ namespace Xamarin.Essentials
             }
         }
 
-        static void Write(string key, JToken value)
+        /// <summary>Stores the value, or removes the key when it is null; true when the key was there before.</summary>
+        public bool Write(string key, JToken value)
         {
             lock (gate)
             {
                 Load();
+                bool had = values.ContainsKey(key);
                 if (value == null)
                     values.Remove(key);
                 else
@@ -57,14 +91,15 @@ namespace Xamarin.Essentials
                 var temp = filePath + ".tmp";
                 File.WriteAllText(temp, values.ToString(Formatting.Indented));
                 File.Move(temp, filePath, overwrite: true);
+                return had;
             }
         }
 
-        static void Load()
+        void Load()
         {
             if (values != null)
                 return;
-            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PrisaNex", "preferences.json");
+            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PrisaNex", fileName);
             values = new JObject();
             if (!File.Exists(filePath))
                 return;

@@ -1,5 +1,6 @@
 using System.Globalization;
 using PrisaNex.AppResource;
+using rentaLix.ViewModels;
 using rentaLix.Views;
 using Server;
 using Xamarin.Essentials;
@@ -27,7 +28,7 @@ namespace PrisaNex.Tests
             return phone.Do("tap Save");
         }
 
-        // The changed password is the server's and the app's, and the login page it leads to signs in with it.
+        // The changed password is the server's and the app's (in secure storage, not the preferences), and the login page it leads to signs in with it.
         [Fact]
         public void ChangedPasswordSignsIn()
         {
@@ -36,7 +37,7 @@ namespace PrisaNex.Tests
 
             Assert.Contains(AppResources.Yourpasswordhasbeenchanged, Change(phone, "Horses2024", "Saddle2026", "Saddle2026"));
             Assert.Equal("Saddle2026", user.Password);
-            Assert.Equal("Saddle2026", Preferences.Get("Password", ""));
+            Assert.Equal(("", "Saddle2026"), (Preferences.Get("Password", ""), SecureStorage.GetAsync("Password").Result));
 
             phone.Do("tap OK");
             phone.Do("tap Login");
@@ -81,17 +82,20 @@ namespace PrisaNex.Tests
             Assert.Contains("Two step verification: Disabled", phone.Do("tap OK"));
         }
 
-        // On the login screen, the chosen language sets the culture, the saved language and the label;
-        // with none chosen (the saved one is not in the list), Continue keeps the saved language.
+        // On the login screen, the chosen language sets the culture, the saved language and the label, and the typed
+        // password stays in its entry without being left in the preferences; with none chosen (the saved one is not in
+        // the list), Continue keeps the saved language.
         [Fact]
         public void LanguageIsChosenOrKept()
         {
             var phone = TestServer.StartPhone(out _);
             try
             {
+                phone.Do("type password Horses2024");
                 phone.Do("tap Eng");
                 phone.Do("tap Welsh");
                 Assert.Contains("[1] Wel", phone.Do("tap Continue"));
+                Assert.Equal(("Horses2024", ""), (((LoginPageViewModel)Screen.TopPage(phone.App).BindingContext).Password, Preferences.Get("PasswordTemp", "")));
                 Assert.Equal(("Welsh", "cy", "cy"), (Preferences.Get("Country", ""), Preferences.Get("CountryCode", ""), AppResources.Culture.Name));
 
                 Preferences.Set("Country", "Cymraeg");

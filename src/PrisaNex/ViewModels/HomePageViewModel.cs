@@ -236,7 +236,7 @@ namespace rentaLix.ViewModels
                         var model = new AccountModelReq
                         {
                             Username = Preferences.Get("Username", ""),
-                            Password = Preferences.Get("Password", ""),
+                            Password = await SecureStorage.GetAsync("Password"),
                             Platform = Device.RuntimePlatform,
                             AppName = AppNames.PrisaNex
                         };

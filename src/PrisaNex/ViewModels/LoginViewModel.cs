@@ -78,7 +78,7 @@ namespace rentaLix.ViewModels
             get { return Preferences.Get("remenberMe", true); }
 
             set { Preferences.Set("remenberMe", value); Preferences.Set("Username", username);
-                Preferences.Set("Password", password); SetProperty(ref remenberMe, value); }
+                SecureStorage.SetAsync("Password", password ?? ""); SetProperty(ref remenberMe, value); }
         }
 
         INavigationService _navigationService;
@@ -101,19 +101,20 @@ namespace rentaLix.ViewModels
             if (Preferences.Get("IsChangeLanguage", false))
             {
                 Username = Preferences.Get("UsernameTemp", "");
-                Password = Preferences.Get("PasswordTemp", "");
+                Password = SecureStorage.GetAsync("PasswordTemp").Result;
+                SecureStorage.Remove("PasswordTemp");
                 Preferences.Set("IsChangeLanguage",false);
             }
             else if (RemenberMe)
             {
                 Username = Preferences.Get("Username", ""); ;
-                Password = Preferences.Get("Password", ""); ;
+                Password = SecureStorage.GetAsync("Password").Result; ;
             }
-            if (!string.IsNullOrEmpty(Preferences.Get("ChangePassword", "")))
+            if (!string.IsNullOrEmpty(SecureStorage.GetAsync("ChangePassword").Result))
             {
                 Username = Preferences.Get("ChangeUserName", "");
-                Password = Preferences.Get("ChangePassword", "");
-                Preferences.Set("ChangePassword", string.Empty);
+                Password = SecureStorage.GetAsync("ChangePassword").Result;
+                SecureStorage.Remove("ChangePassword");
             }
         }
         private DelegateCommand _EyeCommand;
@@ -275,6 +276,7 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {
@@ -289,7 +291,7 @@ namespace rentaLix.ViewModels
                 Preferences.Set("access_token", result.Data.access_token);
                 Preferences.Set("Username", Username);
                 Preferences.Set("UserID", result.Data.User_Idx);
-                Preferences.Set("Password", Password);
+                await SecureStorage.SetAsync("Password", Password);
                 Preferences.Set("Name", result.Data.FullName);
                 Preferences.Set("RoleID", result.Data.Roleid);
                 CommanHelper.EmergencyNo1 = result.Data.EmergencyNo1;
@@ -373,6 +375,7 @@ namespace rentaLix.ViewModels
             catch (Exception)
             {
                 IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {
@@ -424,6 +427,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
         }
 
@@ -433,7 +438,7 @@ namespace rentaLix.ViewModels
                         try
                         {
                             Preferences.Set("UsernameTemp",username);
-                            Preferences.Set("PasswordTemp", password);
+                            await SecureStorage.SetAsync("PasswordTemp", password ?? "");
                         Preferences.Set("IsChangeLanguage", true);
 
                         if (Preferences.Get("LanguageList", "") == "")

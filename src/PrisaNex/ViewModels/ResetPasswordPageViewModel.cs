@@ -299,7 +299,7 @@ namespace rentaLix.ViewModels
                             if (reset.IsSuccess)
                             {
                                 Preferences.Set("ChangeUserName", Username);
-                                Preferences.Set("ChangePassword", Password);
+                                await SecureStorage.SetAsync("ChangePassword", Password);
                                 await _navigationService.NavigateAsync("LoginPage");
                             }
                             else
@@ -325,7 +325,7 @@ namespace rentaLix.ViewModels
                             if (reset.IsSuccess)
                             {
                                 Preferences.Set("ChangeUserName", Username);
-                                Preferences.Set("ChangePassword", Password);
+                                await SecureStorage.SetAsync("ChangePassword", Password);
                                 await _navigationService.NavigateAsync("LoginPage");
                             }
                             else
@@ -342,6 +342,7 @@ namespace rentaLix.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {

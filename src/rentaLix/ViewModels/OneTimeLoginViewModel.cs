@@ -54,7 +54,7 @@ namespace rentaLix.ViewModels
             try
             {
                 Username = Xamarin.Essentials.Preferences.Get("Username", "");
-                Password = Xamarin.Essentials.Preferences.Get("Password", "");
+                Password = await SecureStorage.GetAsync("Password");
                 IsBusy = true;
                 LoadingText = AppResources.logininprocessing;
                 if (Constants.Internet)
@@ -69,7 +69,7 @@ namespace rentaLix.ViewModels
                         SerialNo = Xamarin.Essentials.Preferences.Get("SerialNumber", "")
                     };
                     var res1 = await webServiceManager.CheckUserTokenAsync(deviceDetailsModel);
-                    if (string.IsNullOrEmpty(res1.Data.DeviceToken))
+                    if (string.IsNullOrEmpty(res1.Data?.DeviceToken))
                     {
                         await _navigationService.NavigateAsync("LoginPage");
                         return;
@@ -101,6 +101,11 @@ namespace rentaLix.ViewModels
                                 return;
                             }
                         }
+                        else
+                        {
+                            LoginCheck();
+                            return;
+                        }
                     }
                     else
                     {
@@ -114,6 +119,10 @@ namespace rentaLix.ViewModels
                     if (Preferences.Get("UserID", 0) != 0)
                     {
                         await _navigationService.NavigateAsync("/DashBoardPage/NavigationPage/HomePage");
+                    }
+                    else
+                    {
+                        await _navigationService.NavigateAsync("LoginPage");
                     }
                 }
 
@@ -149,7 +158,7 @@ namespace rentaLix.ViewModels
                         Preferences.Set("access_token", result.Data.access_token);
                         Preferences.Set("Username", Username);
                         Preferences.Set("UserID", result.Data.User_Idx);
-                        Preferences.Set("Password", Password);
+                        await SecureStorage.SetAsync("Password", Password);
                         Preferences.Set("Name", result.Data.FullName);
                         Preferences.Set("RoleID", result.Data.Roleid);
                         CommanHelper.EmergencyNo1 = result.Data.EmergencyNo1;
@@ -225,7 +234,7 @@ namespace rentaLix.ViewModels
                 }
                 catch (Exception)
                 {
-
+                    await _navigationService.NavigateAsync("LoginPage");
                 }
                 finally
                 {

@@ -630,7 +630,7 @@ namespace rentaLix.ViewModels
                         if (res.ErrorCode.Equals(0))
                         {
                             Preferences.Set("Username", res.Data.Username);
-                            Preferences.Set("Password", "");
+                            SecureStorage.Remove("Password");
                             Preferences.Set("FromSignup", true);
 
 

@@ -296,7 +296,7 @@ namespace rentaLix.ViewModels
                                 {
                                     await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, AppResources.Your_account_deleted, null, null), true);
                                     Preferences.Set("Username", "");
-                                    Preferences.Set("Password", "");
+                                    SecureStorage.Remove("Password");
                                     Preferences.Set("access_token", "");
                                     await _navigationService.NavigateAsync("/NavigationPage/LoginPage");
                                 }

@@ -378,7 +378,7 @@ namespace rentaLix.ViewModels
                         }
                         else
                         {
-                            if (OldPassword != Preferences.Get("Password", ""))
+                            if (OldPassword != await SecureStorage.GetAsync("Password"))
                             {
                                 OldErrorText = AppResources.CurrentPasswordisnotvalid;
                                 IsOldValidationVisible = true;
@@ -412,8 +412,8 @@ namespace rentaLix.ViewModels
                                     if (webServiceResult.IsSuccess)
                                     {
                                         Preferences.Set("ChangeUserName", Preferences.Get("Username", ""));
-                                        Preferences.Set("ChangePassword", Password);
-                                        Preferences.Set("Password", Password);
+                                        await SecureStorage.SetAsync("ChangePassword", Password);
+                                        await SecureStorage.SetAsync("Password", Password);
 
                                         await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.Yourpasswordhasbeenchanged, async () =>
                                         {
@@ -444,6 +444,7 @@ namespace rentaLix.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {
