@@ -46,8 +46,9 @@ namespace rentaLix.Views
 
         private void Button_Clicked_Next(object sender, EventArgs e)
         {
-            this.TheCarousel
-                .ScrollTo(this.TheCarousel.Position + 1, -1, Xamarin.Forms.ScrollToPosition.MakeVisible, true);
+            if (TheCarousel.Position < (TheCarousel.ItemsSource as System.Collections.ICollection)?.Count - 1)
+                this.TheCarousel
+                    .ScrollTo(this.TheCarousel.Position + 1, -1, Xamarin.Forms.ScrollToPosition.MakeVisible, true);
         }
 
         private void Button_Clicked_Prev(object sender, EventArgs e)

@@ -138,7 +138,7 @@ namespace rentaLix.ViewModels
                 {
                     try
                     {
-                        CanExecute = true;
+                        CanExecute = false;
                         if (Report == AppResources.Report)
                         {
                             await PopupNavigation.Instance.PushAsync(new ReportPopup(async (ReportType x) =>

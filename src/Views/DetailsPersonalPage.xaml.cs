@@ -18,7 +18,8 @@ namespace rentaLix.Views
 
         private void Button_Clicked_Next(object sender, EventArgs e)
         {
-            TheCarousel.ScrollTo(TheCarousel.Position + 1);
+            if (TheCarousel.Position < (TheCarousel.ItemsSource as System.Collections.ICollection)?.Count - 1)
+                TheCarousel.ScrollTo(TheCarousel.Position + 1);
         }
 
         private void Button_Clicked_Prev(object sender, EventArgs e)

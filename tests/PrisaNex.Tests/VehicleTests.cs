@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using PrisaNex.AppResource;
+using rentaLix.ViewModels;
 using Server;
 using Xunit;
+using Screen = Phone.Screen;
 
 namespace PrisaNex.Tests
 {
@@ -83,7 +86,8 @@ namespace PrisaNex.Tests
             return p;
         }
 
-        // Dodgy gear: a stolen personal item of another user, its details, and Contact owner reaching the owner's inbox.
+        // Dodgy gear: a stolen personal item of another user, its details, sharing its picture when it has none, and Contact
+        // owner reaching the owner's inbox.
         [Fact]
         public void ContactingAnOwnerReachesTheirInbox()
         {
@@ -96,6 +100,9 @@ namespace PrisaNex.Tests
             phone.Do("tap Personal");
             var screen = phone.Do("tap 5");
             Assert.Contains("Description : Silver pocket watch", screen);
+            phone.Do("tap Share");
+            Assert.Contains(AppResources.Somthingwentwrong, phone.Do("tap Picture"));
+            phone.Do("tap OK");
 
             phone.Do("tap Contact the Owner");
             phone.Do("type Name Ann Finder");
@@ -110,6 +117,26 @@ namespace PrisaNex.Tests
             Assert.Contains("It is on sale at the market", message.Body);
             Assert.Equal("07700900999", message.ContactNo);
             Assert.Equal(51.5007m, message.Lat);
+        }
+
+        // Closing a search lists every item again, each once.
+        [Fact]
+        public void ClosingASearchListsEachItemOnce()
+        {
+            var store = TestServer.Instance.Store;
+            var owner = TestServer.NewUser();
+            Reported(store, owner, 3, "Blue drill");
+            var phone = TestServer.SignIn(TestServer.NewUser());
+            phone.Do("tap Dodgy Gear");
+            var vm = (DodgyGearViewModel)Screen.TopPage(phone.App).BindingContext;
+            int all = vm.ItemList.Count;
+
+            vm.SerachText = "Blue drill";   // as the search entry's binding sets it
+            Assert.Contains("list list (1 items", phone.Do("screen"));
+            vm.SearchCloseCommand.Execute();
+            phone.Do("screen");
+            Assert.Equal(all, vm.ItemList.Select(i => i.LostId).Distinct().Count());
+            Assert.Equal(all, vm.ItemList.Count);
         }
 
         // Picking a type after scrolling starts paging again from the first page, so the next page still loads.

@@ -38,17 +38,16 @@ namespace rentaLix.ViewModels
         {
             get
             {
-                if (!String.IsNullOrEmpty(_SerachText?.Trim()))
-                {
-                    PageIndex = 0;
-                    ItemList.Clear();
-                    CallDodgyList();
-                }
                 return _SerachText;
             }
             set
             {
-                SetProperty(ref _SerachText, value);
+                if (SetProperty(ref _SerachText, value) && !String.IsNullOrEmpty(_SerachText?.Trim()))
+                {
+                    PageIndex = 0;
+                    ItemList?.Clear();
+                    CallDodgyList();
+                }
             }
         }
         public string SerachIcon
@@ -159,7 +158,7 @@ namespace rentaLix.ViewModels
                 Search_Type = x;
                 PageIndex = 0;
                 TotalCount = 20;
-                ItemList.Clear();
+                ItemList?.Clear();
                 await CallDodgyList();
 
             }));
@@ -210,6 +209,8 @@ namespace rentaLix.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
         }
 

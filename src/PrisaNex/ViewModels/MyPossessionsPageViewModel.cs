@@ -136,7 +136,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception e)
             {
-
+                IsBusy = IsRefresh = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong, null, null), true);
             }
         }
 

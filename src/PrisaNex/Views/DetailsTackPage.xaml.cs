@@ -14,7 +14,8 @@ namespace rentaLix.Views
 
         void Button_Clicked_Next(object sender, EventArgs e)
         {
-            TheCarousel.ScrollTo(TheCarousel.Position + 1);
+            if (TheCarousel.Position < (TheCarousel.ItemsSource as System.Collections.ICollection)?.Count - 1)
+                TheCarousel.ScrollTo(TheCarousel.Position + 1);
         }
 
         void Button_Clicked_Prev(object sender, EventArgs e)

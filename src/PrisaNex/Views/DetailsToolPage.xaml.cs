@@ -15,7 +15,8 @@ namespace rentaLix.Views
 
         private void Button_Clicked_Next(object sender, EventArgs e)
         {
-            TheCarousel.ScrollTo(this.TheCarousel.Position + 1, -1);
+            if (TheCarousel.Position < (TheCarousel.ItemsSource as System.Collections.ICollection)?.Count - 1)
+                TheCarousel.ScrollTo(this.TheCarousel.Position + 1, -1);
         }
 
         private void Button_Clicked_Prev(object sender, EventArgs e)

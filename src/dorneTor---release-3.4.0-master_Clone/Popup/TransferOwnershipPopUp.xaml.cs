@@ -39,6 +39,7 @@ namespace rentaLix.Popup
                     }
                     else
                     {
+                        Email.TextColor = Color.Red;
                         ErrorLabel.IsVisible = true;
                         Confirm.IsEnabled = false;
                     }
@@ -70,6 +71,7 @@ namespace rentaLix.Popup
                 }
                 else
                 {
+                    Email.TextColor = Color.Red;
                     ErrorLabel.IsVisible = true;
                     Confirm.IsEnabled = false;
                 }

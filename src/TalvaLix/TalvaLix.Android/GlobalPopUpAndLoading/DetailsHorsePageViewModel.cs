@@ -79,7 +79,7 @@ namespace rentaLix.ViewModels
 
                     try
                     {
-                        CanExecute = true;
+                        CanExecute = false;
 
                         if (Report == AppResources.Report)
                         {

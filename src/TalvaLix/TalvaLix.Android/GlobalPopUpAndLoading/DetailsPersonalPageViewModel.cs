@@ -73,7 +73,7 @@ namespace rentaLix.ViewModels
 
                     try
                     {
-                        CanExecute = true;
+                        CanExecute = false;
 
                         if (Report == AppResources.Report)
                         {

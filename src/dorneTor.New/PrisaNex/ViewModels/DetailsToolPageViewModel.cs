@@ -90,7 +90,7 @@ namespace rentaLix.ViewModels
         {
             try
             {
-                CanExecute = true;
+                CanExecute = false;
                 if (Report == AppResources.Report)
                 {
                     await PopupNavigation.Instance.PushAsync(new ReportPopup(async (x) =>

@@ -281,15 +281,15 @@ namespace rentaLix.ViewModels
             {
                 if (TypeId == (int)SubType.Horse || TypeId == (int)SubType.Pet)
                 {
-                    await CommanHelper.SavePictureInAlbum(EquineID != null ? EquineID.Trim().Replace(" ", "") : new Guid().ToString());
+                    await CommanHelper.SavePictureInAlbum(EquineID != null ? EquineID.Trim().Replace(" ", "") : Guid.NewGuid().ToString());
                 }
                 else if (TypeId == (int)SubType.Tack)
                 {
-                    await CommanHelper.SavePictureInAlbum(IDNumber?.Trim().Replace(" ", "") != null ? IDNumber?.Trim().Replace(" ", "") : new Guid().ToString());
+                    await CommanHelper.SavePictureInAlbum(IDNumber?.Trim().Replace(" ", "") != null ? IDNumber?.Trim().Replace(" ", "") : Guid.NewGuid().ToString());
                 }
                 else
                 {
-                    await CommanHelper.SavePictureInAlbum(SerialNumber?.Trim().Replace(" ", "") != null ? SerialNumber?.Trim().Replace(" ", "") : new Guid().ToString());
+                    await CommanHelper.SavePictureInAlbum(SerialNumber?.Trim().Replace(" ", "") != null ? SerialNumber?.Trim().Replace(" ", "") : Guid.NewGuid().ToString());
                 }
             }
             catch (Exception ex)
@@ -336,12 +336,12 @@ namespace rentaLix.ViewModels
                             Text = shareText
                         });
                     }
-                    else
+                    else if (await GetImagePath() is string path)
                     {
                         ShareFileRequest shareFileRequest = new ShareFileRequest
                         {
                             Title = Title,
-                            File = new ShareFile(await GetImagePath())
+                            File = new ShareFile(path)
                         };
                         await Share.RequestAsync(shareFileRequest);
                     }
@@ -373,6 +373,7 @@ namespace rentaLix.ViewModels
             {
                 Debug.WriteLine(ex);
                 IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                 return null;
             }
         }
