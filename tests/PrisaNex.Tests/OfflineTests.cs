@@ -94,7 +94,7 @@ namespace PrisaNex.Tests
             Assert.Equal(pictures, trailer.Pictures);
         }
 
-        // A row saved with one picture is uploaded with it, and the rows after it are uploaded too.
+        // A tool or personal row saved with one picture is saved and uploaded with it, and the rows after it are uploaded too.
         [Fact]
         public void ARowWithOnePictureDoesNotStopTheUpload()
         {
@@ -102,7 +102,7 @@ namespace PrisaNex.Tests
             var phone = SignInAndGoOffline(user);
             try
             {
-                foreach (var (page, name, pictures) in new[] { ("AddToolPage", "Make", new[] { "only picture" }), ("AddPersonalPage", "Name", new[] { "ring", "hallmark" }) })
+                foreach (var (page, name, pictures) in new[] { ("AddToolPage", "Make", new[] { "only picture" }), ("AddPersonalPage", "Name", new[] { "locket" }), ("AddPersonalPage", "Name", new[] { "ring", "hallmark" }) })
                 {
                     var data = pictures.Select((p, i) => new ImagePathList { ImageID = i + 1, ImageData = Encoding.UTF8.GetBytes(p), ImageSource = ImageSource.FromStream(() => new MemoryStream()) });
                     _ = new PageNavigationService(Screen.TopPage(phone.App)).NavigateAsync(page, new NavigationParameters { { "ImageDta", data.ToList() } });
@@ -120,10 +120,11 @@ namespace PrisaNex.Tests
             }
             finally { phone.Do("online"); }
 
-            var saved = Mine(user).OrderBy(p => p.RecordType).ToArray();
-            Assert.Equal(new[] { 3, 5 }, saved.Select(p => p.RecordType));
+            var saved = Mine(user).OrderBy(p => p.RecordType).ThenBy(p => p.Description).ToArray();
+            Assert.Equal(new[] { 3, 5, 5 }, saved.Select(p => p.RecordType));
             Assert.Equal(new[] { "only picture" }, saved[0].Pictures.Select(p => Encoding.UTF8.GetString(p.Data)));
-            Assert.Equal(new[] { "ring", "hallmark" }, saved[1].Pictures.Select(p => Encoding.UTF8.GetString(p.Data)));
+            Assert.Equal(new[] { "locket" }, saved[1].Pictures.Select(p => Encoding.UTF8.GetString(p.Data)));
+            Assert.Equal(new[] { "ring", "hallmark" }, saved[2].Pictures.Select(p => Encoding.UTF8.GetString(p.Data)));
         }
     }
 }

@@ -159,9 +159,6 @@ namespace rentaLix.ViewModels
             if (parameters.Count != 0)
             {
                 Items.Clear();
-                // A possession with one picture gets an empty second slot, as Next asks for two.
-                var pictures = (parameters["PersonalModel"] ?? parameters["ToolModel"] ?? parameters["TackModel"]) is SaveTackModel one ? one.ImageList : (parameters["PetModel"] as HorseListModel)?.HorseImageList;
-                if (pictures?.Count == 1) pictures.Add(new ImagePathList());
                 if (parameters["PersonalModel"] is SaveTackModel)
                 {
                     Ttype = Constants.GenericToolType.Personal;
@@ -283,6 +280,8 @@ namespace rentaLix.ViewModels
                         });
                     }
                 }
+                // A possession with one picture gets an empty second slot, as Next asks for two.
+                if (Items.Count == 1) Items.Add(new ImageModel { Icon = "ﻸ", ImageNumber = AppResources.SecondaryImage });
             }
         }
 
@@ -312,6 +311,8 @@ namespace rentaLix.ViewModels
                                 await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Please_take_two_images, null, null)); 
                                 break;
                             }
+                            var pictures = EditToolModel?.ImageList ?? EditTackModel?.ImageList ?? EditPetModel?.HorseImageList;
+                            if (pictures.Count == 1) pictures.Add(new ImagePathList()); // room for the second picture
                             if (Ttype == Constants.GenericToolType.Personal)
                             {
                                 int i = 0;

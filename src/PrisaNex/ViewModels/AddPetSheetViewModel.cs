@@ -368,6 +368,7 @@ namespace rentaLix.ViewModels
                   try
                   {
                       CanExecute = false;
+                      if (PetTypeList?.Any(x => x.Text == PetType) != true) PetType = string.Empty; // a type not in the list is not chosen
                       if (string.IsNullOrEmpty(PetType))
                       {
                           IsPetType = true;
@@ -430,7 +431,7 @@ namespace rentaLix.ViewModels
                           {
                               IsBusy = true;
                               model.FirstImageStr = JsonConvert.SerializeObject(model.HorseImageList[0].ImageData);
-                              model.SecondImageStr = JsonConvert.SerializeObject(model.HorseImageList[1].ImageData);
+                              model.SecondImageStr = model.HorseImageList.Count > 1 ? JsonConvert.SerializeObject(model.HorseImageList[1].ImageData) : null;
                               int saveResult = await localEnvironmentalHelper.Add_Pet_InLocalDb(model);
                               IsBusy = false;
                               if (saveResult == 1)
@@ -456,7 +457,7 @@ namespace rentaLix.ViewModels
                   }
                   catch (Exception ex)
                   {
-
+                      await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                   }
                   finally
                   {
@@ -501,6 +502,7 @@ namespace rentaLix.ViewModels
                   }
                   catch (Exception)
                   {
+                      await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                   }
                   finally
                   {

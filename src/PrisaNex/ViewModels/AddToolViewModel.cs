@@ -311,15 +311,15 @@ namespace rentaLix.ViewModels
                     return;
 
                 }
-                if (string.IsNullOrEmpty(Description))
+                if (string.IsNullOrWhiteSpace(Description))
                 {
                     IsDescription = true;
                 }
-                if (string.IsNullOrEmpty(UniqueID))
+                if (string.IsNullOrWhiteSpace(UniqueID))
                 {
                     IsUniqueID = true;
                 }
-                if (!string.IsNullOrEmpty(Description) && !string.IsNullOrEmpty(UniqueID))
+                if (!string.IsNullOrWhiteSpace(Description) && !string.IsNullOrWhiteSpace(UniqueID))
                 {
                     IsBusy = true;
                     LoadingText = AppResources.Pleasewait;
@@ -413,6 +413,7 @@ namespace rentaLix.ViewModels
             {
                 CanExecute = true;
                 IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {

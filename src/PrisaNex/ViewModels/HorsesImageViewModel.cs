@@ -272,7 +272,7 @@ namespace rentaLix.ViewModels
                             }
                             catch (Exception)
                             {
-                                // ignored
+                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResource.AppResources.Failed, AppResource.AppResources.Somthingwentwrong));
                             }
                             finally
                             {

@@ -119,7 +119,7 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
-
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {
@@ -195,7 +195,7 @@ namespace rentaLix.ViewModels
 
                     catch (Exception)
                     {
-
+                        await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                     }
                     finally
                     {

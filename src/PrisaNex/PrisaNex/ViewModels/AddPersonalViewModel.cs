@@ -417,7 +417,7 @@ namespace rentaLix.ViewModels
                             {
                                 IsBusy = true;
                                 model.FirstImageStr = JsonConvert.SerializeObject(model.ImageList[0].ImageData);
-                                model.SecondImageStr = JsonConvert.SerializeObject(model.ImageList[1].ImageData);
+                                model.SecondImageStr = model.ImageList.Count > 1 ? JsonConvert.SerializeObject(model.ImageList[1].ImageData) : null;
                                 var result = await localEnvironmentalHelper.Add_Tack_InLocalDb(model);
                                 IsBusy = false;
                                 if (result == 1)
@@ -450,6 +450,7 @@ namespace rentaLix.ViewModels
                     catch (Exception)
                     {
                         IsBusy = false;
+                        await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                     }
                     finally
                     {

@@ -358,6 +358,7 @@ namespace rentaLix.ViewModels
                     return;
                 }
 
+                if (TakeType?.Any(x => x.Text == TackType) != true) TackType = string.Empty; // a type not in the list is not chosen
                 if (string.IsNullOrEmpty(TackType))
                 {
                     this.IsTackType = true;
@@ -456,6 +457,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception e)
             {
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
             finally
             {

@@ -329,6 +329,7 @@ namespace rentaLix.ViewModels
             try
             {
                 CanExecute = false;
+                if (HorseTypeList?.Any(x => x.Text == HorseType) != true) HorseType = string.Empty; // a type not in the list is not chosen
                 if (string.IsNullOrEmpty(HorseType))
                 {
                     IsHorseType = true;
@@ -434,6 +435,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                 return;
             }
             finally

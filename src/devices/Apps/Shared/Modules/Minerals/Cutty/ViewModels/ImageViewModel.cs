@@ -24,7 +24,7 @@ namespace rentaLix.Views
             if (parameters.Count != 0)
             {
                 Image = parameters["Image"] as ImageSource;
-                Title = "Image";
+                Title = parameters["Title"] as string ?? "Image";
             }
         }
     }
