@@ -197,7 +197,7 @@ namespace rentaLix.ViewModels
                         IsPostCode = true;
                         PostCodeMessage = AppResources.PleaseEnterPostCode;
                     }
-                    else if (System.Text.RegularExpressions.Regex.IsMatch(postcode, "^[' '0-9a-zA-Z]+$"))
+                    else if (System.Text.RegularExpressions.Regex.IsMatch(postcode, "^[ 0-9a-zA-Z]+$"))
                     {
                         IsPostCode = false;
                     }
@@ -447,9 +447,13 @@ namespace rentaLix.ViewModels
                 WebServiceResult<ObservableCollection<ItemModel>> result = await webServiceManager.GetCountry();
                 IsBusy = false;
                 CountryList = result.Data;
+                if (!result.IsSuccess) await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Failed, result.ErrorMessage));
             }
             catch (Exception e)
-            { }
+            {
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
+            }
 
         }
         public DelegateCommand WatchOrganizerCommand
@@ -473,6 +477,7 @@ namespace rentaLix.ViewModels
             {
                 return new DelegateCommand(async () =>
                 {
+                    if (CountryList == null) { GetCountry(); return; } // the list did not load: load it again
                     await PopupNavigation.Instance.PushAsync(new CountryPopUp(CountryList.ToList(), async x =>
                     {
                         Country = x;
@@ -501,7 +506,10 @@ namespace rentaLix.ViewModels
                 }
             }
             catch (Exception e)
-            { }
+            {
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
+            }
         }
         public DelegateCommand UpdateCommand
         {
@@ -549,10 +557,10 @@ namespace rentaLix.ViewModels
                             AppName = AppNames.PrisaNex,
                             UserID = Preferences.Get("UserID", 0),
                             FName = FName,
-                            LName = lname,
+                            LName = LName,
                             Email = Email,
 
-                            CountryId = Convert.ToInt32(CountryList.Where(x => x.Text == Country).FirstOrDefault().Value),
+                            CountryId = countryId,
                             PostCode = PostCode,
                             MobileNumber = PhoneNo,
                             EmergencyNo1 = EmergencyNo1,

@@ -19,6 +19,7 @@ namespace rentaLix.GlobalPopUpAndLoading
     {
         string Language = Preferences.Get("Country", "English");
         string Lang_code = Preferences.Get("CountryCode", "");
+        string CountryId = Preferences.Get("CountryId", "");
 
         Action _action;
         public ChangeLanguage(List<CSelectItem> data, Action action)
@@ -58,6 +59,7 @@ namespace rentaLix.GlobalPopUpAndLoading
             CrossMultilingual.Current.CurrentCultureInfo = ci;
             Preferences.Set("CountryCode", Lang_code);
             Preferences.Set("Country", Language);
+            Preferences.Set("CountryId", CountryId);
             await PopupNavigation.Instance.PopAsync(true);
             _action.Invoke();
         }
@@ -66,9 +68,9 @@ namespace rentaLix.GlobalPopUpAndLoading
         {
             RadioButton radioButton = sender as RadioButton;
             CSelectItem country = radioButton.BindingContext as CSelectItem;
-            if (country != null)
+            if (country != null && e.Value)
             {
-                Preferences.Set("CountryId", country.SelectedValue);
+                CountryId = country.SelectedValue;
                 Language = radioButton.Value.ToString();
                 Lang_code = radioButton.ClassId.ToString();
             }

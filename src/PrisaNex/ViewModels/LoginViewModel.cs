@@ -488,7 +488,7 @@ namespace rentaLix.ViewModels
             LanguageList = temps.Data;
             IsBusy = false;
            var CountryItems= JsonConvert.SerializeObject(LanguageList);
-            Preferences.Set("LanguageList", CountryItems);
+            if (temps.IsSuccess) Preferences.Set("LanguageList", CountryItems); // a failed answer is not kept, so the next open asks again
 
         }
     }

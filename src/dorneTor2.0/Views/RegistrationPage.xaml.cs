@@ -187,6 +187,8 @@ namespace rentaLix.Views
             catch(Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+                viewModel.IsDOB = true;
+                viewModel.DOBMessage = "Format - ddmmyyyy ";
             }
             
         }

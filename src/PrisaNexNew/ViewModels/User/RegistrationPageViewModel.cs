@@ -132,7 +132,7 @@ namespace rentaLix.ViewModels
                 {
                     if (string.IsNullOrWhiteSpace(_Email) || string.IsNullOrEmpty(_Email))
                     {
-                        IsEmail = false;
+                        IsEmail = true;
                         EmailMessage = AppResources.PleaseEnterEmail;
                     }
                     else
@@ -423,6 +423,7 @@ namespace rentaLix.ViewModels
             {
                 return new DelegateCommand(async () =>
                 {
+                    if (CountryList == null) { GetCountry(); return; } // the list did not load: load it again
                     await PopupNavigation.Instance.PushAsync(new CountryPopUp(CountryList.ToList(), (x) =>
                    {
 
@@ -464,7 +465,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
-
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
         }
 
@@ -523,11 +525,12 @@ namespace rentaLix.ViewModels
                 IsBusy = false;
 
                 CountryList = res.Data;
-
+                if (!res.IsSuccess) await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, res.ErrorMessage));
             }
             catch (Exception)
             {
-
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
         }
 
@@ -585,7 +588,7 @@ namespace rentaLix.ViewModels
                     }
 
 
-                    if (IsFName || IsDOB || IsEmail || IsPostCode || IsMobile || IsCountry)
+                    if (IsFName || IsLName || IsDOB || IsEmail || IsPostCode || IsMobile || IsCountry)
                     {
                         return;
                     }

@@ -243,7 +243,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception e)
             {
-
+                IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
             }
         }
 

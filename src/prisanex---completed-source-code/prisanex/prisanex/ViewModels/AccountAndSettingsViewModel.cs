@@ -90,10 +90,10 @@ namespace rentaLix.ViewModels
         {
             IsBusy = true;
             WebServiceResult<List<CSelectItem>> result = await webServiceManager.GetAppLanguageList(24);
-            LanguageList = result.Data;
+            LanguageList = result.Data ?? new List<CSelectItem>();
             IsBusy = false;
             string json = JsonConvert.SerializeObject(LanguageList);
-            Preferences.Set("LanguageList", json);
+            if (result.IsSuccess) Preferences.Set("LanguageList", json); // a failed answer is not kept, so the next open asks again
         }
     }
 }
