@@ -76,6 +76,12 @@ namespace rentaLix.ViewModels
                         IsBusy = true;
                         LoadingText = AppResources.GettingLocation;
                         var tuple = await CommanHelper.GetLocationService();
+                        if (tuple == null)
+                        {
+                            IsBusy = false;
+                            await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Alert, AppResources.Pleaseturnonyourlocation));
+                            return;
+                        }
                         LoadingText = AppResources.Pleasewait;
                         var result1 = await WebServiceManager.EmergencyAlert(tuple.Item1, tuple.Item2);
                         IsBusy = false;
@@ -100,6 +106,7 @@ namespace rentaLix.ViewModels
                     catch (Exception)
                     {
                         IsBusy = false;
+                        await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong));
                     }
 
                 });

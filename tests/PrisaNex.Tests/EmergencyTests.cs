@@ -22,8 +22,9 @@ namespace PrisaNex.Tests
             finally { Console.SetOut(console); }
         }
 
-        // Real Emergency: the position goes to EmergencyAlert, the first number is dialled, and on the way back the page shows
-        // the place, the what3words address and the position; then the second number once, and the text in the page's forms.
+        // Real Emergency: with no GPS fix the user is asked to turn the location on; with one, the position goes to EmergencyAlert,
+        // the first number is dialled, and on the way back the page shows the place, the what3words address and the position;
+        // then the second number once, and the text in the page's forms.
         [Fact]
         public void AlertShowsWhereAndCallsTheEmergencyNumbers()
         {
@@ -31,9 +32,14 @@ namespace PrisaNex.Tests
             (user.EmergencyNo1, user.EmergencyNo2) = ("7700900301", "7700900302");
             var phone = TestServer.SignIn(user);
             phone.Do("tap Emergency");
+            phone.Do("gps off");
+            var screen = Do(phone, "tap Real Emergency");
+            Assert.Contains(PrisaNex.AppResource.AppResources.Pleaseturnonyourlocation, screen);
+            Assert.DoesNotContain("[phone] calling", screen);
+            phone.Do("tap OK");
             phone.Do("gps 53.4808 -2.2426");
 
-            var screen = Do(phone, "tap Real Emergency");
+            screen = Do(phone, "tap Real Emergency");
             Assert.Contains("[phone] calling +447700900301", screen);
             Assert.Contains("Name : Near Manchester (0.0 km)", screen);
             Assert.Contains("GPS : 53.28.51 2.14.33", screen);

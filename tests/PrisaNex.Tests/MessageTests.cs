@@ -99,6 +99,25 @@ namespace PrisaNex.Tests
             Assert.True(message.DeletedByRecipient);
         }
 
+        // A message opened from its notification (the phone hands over its ID) shows its text and the sender's contact number.
+        [Fact]
+        public void AMessageOpenedFromItsNotificationShowsTheContactNumber()
+        {
+            var user = TestServer.NewUser();
+            var message = TestServer.Instance.Store.Post(TestServer.NewUser().Id, user.Id, 1, "News about your saddle", "It is on sale at the market.");
+            message.ContactNo = "07700900999";
+            var phone = TestServer.SignIn(user);
+            rentaLix.Helpers.NotificationClass.Id = message.MailID.ToString();
+            try
+            {
+                _ = new Prism.Navigation.PageNavigationService(Screen.TopPage(phone.App)).NavigateAsync("MessageDetailsPage");
+                var screen = phone.Do("screen");
+                Assert.Contains("It is on sale at the market.", screen);
+                Assert.Contains("07700900999", screen);
+            }
+            finally { rentaLix.Helpers.NotificationClass.Id = null; }
+        }
+
         // The inbox comes 20 at a time; scrolling to the end of the list loads the next 20.
         [Fact]
         public void ScrollingOnLoadsTheNextPage()

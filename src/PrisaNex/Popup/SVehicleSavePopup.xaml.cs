@@ -9,6 +9,7 @@ namespace rentaLix.Popup
     public partial class SVehicleSavePopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         DVLAModel dVLAModel;
+        Action _action;
         public SVehicleSavePopup(string Vehiclenumber, string notes, string w3w, DVLAModel _dVLAModel, bool IsDVLAChecked,Action action)
         {
             InitializeComponent();
@@ -31,10 +32,12 @@ namespace rentaLix.Popup
             }
 
             DVLA_Info.IsVisible = IsDVLAChecked;
+            _action = action;
         }
         async void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
         {
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+            _action?.Invoke();
         }
 
     }

@@ -27,6 +27,7 @@ namespace rentaLix.Views
                 Label = "",
                 Icon = BitmapDescriptorFactory.DefaultMarker(Color.Red),
             };
+            map.Pins.Clear();
             map.Pins.Add(pin);
             map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Convert.ToDouble(model.Latitude), Convert.ToDouble(model.Longitude)), Distance.FromMiles(0.5)), true);
 

@@ -299,6 +299,7 @@ namespace rentaLix.ViewModels
                         IsViewLoaction = Latitude == 0 ? false : true;
                         TackImage = new ObservableCollection<ImageModel>();
                         IsViewLoaction = Latitude == 0 ? false : true;
+                        ContactNumber = obj.ContactNo;
                         if (obj.TypeID == 1 || obj.TypeID == 6)
                             IsContactNumber = true;
                         if (obj.ImagePath.Count > 0)
@@ -320,7 +321,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
-
+                IsBusy = false;
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong, null, null), true);
             }
         }
 

@@ -62,8 +62,8 @@ namespace rentaLix.ViewModels
             }
             catch (Exception)
             {
-
-
+                IsRefresh = IsBusy = false;
+                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong, null, null), true);
             }
 
         }

@@ -156,6 +156,7 @@ namespace rentaLix.ViewModels
         }
         public virtual void Destroy()
         {
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
         }
         public List<CSelectItem> OrganizationList { get; set; }
 
@@ -413,7 +414,7 @@ namespace rentaLix.ViewModels
                 }
 
             }
-            catch (Exception) { IsBusy = false; }
+            catch (Exception) { IsBusy = false; await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong, null, null), true); }
             finally
             {
                 IsBusy = false;
@@ -440,7 +441,6 @@ namespace rentaLix.ViewModels
             {
                 if (Constants.Internet)
                 {
-                    await localEnvironmentalHelper.Delete_MyPossessionsList_FromLocalDB();
                     IsBusy = true;
                     FilterData filterData = new FilterData()
                     {
@@ -453,6 +453,7 @@ namespace rentaLix.ViewModels
                     IsBusy = false;
                     if (result.ErrorCode == 0)
                     {
+                        await localEnvironmentalHelper.Delete_MyPossessionsList_FromLocalDB();
                         await localEnvironmentalHelper.Add_MyPossessionsList_InLocalDb(result.Data);
                     }
 
@@ -657,7 +658,7 @@ namespace rentaLix.ViewModels
                 }
 
             }
-            catch (Exception) { IsBusy = false; }
+            catch (Exception) { IsBusy = false; await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, AppResources.Somthingwentwrong, null, null), true); }
             finally
             {
                 IsBusy = false;

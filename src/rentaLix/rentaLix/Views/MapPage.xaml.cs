@@ -45,6 +45,7 @@ namespace rentaLix.Views
                 Icon = BitmapDescriptorFactory.DefaultMarker(Color.Blue),
                 Label = "My Location"
             };
+            map.Pins.Clear();
             map.Pins.Add(pin);
 
             // Moves to the pin's position
@@ -61,8 +62,8 @@ namespace rentaLix.Views
             map.UiSettings.ZoomControlsEnabled = true;
             map.UiSettings.ZoomGesturesEnabled = true;
             map.MapType = MapType.Street;
-            BtnHybrid.BackgroundColor = Color.Gray;
-            BtnStreet.BackgroundColor = Color.FromHex("#5c1513");
+            BtnStreet.BackgroundColor = Color.Gray;
+            BtnHybrid.BackgroundColor = Color.FromHex("#5c1513");
         }
     }
 
