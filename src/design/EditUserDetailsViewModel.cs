@@ -545,10 +545,6 @@ namespace rentaLix.ViewModels
                     {
                         return;
                     }
-                    if (CountryList == null)
-                    {
-                        CountryList = (await webServiceManager.GetCountry()).Data;
-                    }
                     IsBusy = true;
                     WebServiceResult<UserDetailsModel> result =
                         await webServiceManager.UpdateUserProfile(new UserDetailsModel()

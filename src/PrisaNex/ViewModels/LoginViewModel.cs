@@ -110,10 +110,11 @@ namespace rentaLix.ViewModels
                 Username = Preferences.Get("Username", ""); ;
                 Password = SecureStorage.GetAsync("Password").Result; ;
             }
-            if (!string.IsNullOrEmpty(SecureStorage.GetAsync("ChangePassword").Result))
+            var changePassword = SecureStorage.GetAsync("ChangePassword").Result;
+            if (!string.IsNullOrEmpty(changePassword))
             {
                 Username = Preferences.Get("ChangeUserName", "");
-                Password = SecureStorage.GetAsync("ChangePassword").Result;
+                Password = changePassword;
                 SecureStorage.Remove("ChangePassword");
             }
         }
