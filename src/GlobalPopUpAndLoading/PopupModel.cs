@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace rentaLix.GlobalPopUpAndLoading
 {
-    public class Model
+    public class PopupModel
     {
         public List<string> Items { get; set; }
         public string Heading { get; set; }

@@ -15,7 +15,7 @@ namespace rentaLix.GlobalPopUpAndLoading
         {
             InitializeComponent();
             _Selected = Selected;
-            ItemView.BindingContext = new Model
+            ItemView.BindingContext = new PopupModel
             {
                 Items = OptionList,
                 Heading = Heading

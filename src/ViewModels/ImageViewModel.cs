@@ -1,9 +1,8 @@
 using Prism.Navigation;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using rentaLix.ViewModels;
 using Plugin.Multilingual;
-namespace rentaLix.Views
+namespace rentaLix.ViewModels
 {
     public class ImageViewModel : ViewModelBase
     {
