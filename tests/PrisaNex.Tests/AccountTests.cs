@@ -11,7 +11,7 @@ using Screen = Phone.Screen;
 
 namespace PrisaNex.Tests
 {
-    // Issue 8: the menu, home, profile, edit details and delete account, from the phone after signing in.
+    // The menu, home, profile, edit details and delete account, from the phone after signing in.
     public class AccountTests
     {
         internal static Phone.Session SignIn(User user, bool askTwoStep = false)

@@ -9,7 +9,7 @@ using Screen = Phone.Screen;
 
 namespace PrisaNex.Tests
 {
-    // Issue 9: account and settings: change password, two-step sign-in, language, help.
+    // Account and settings: change password, two-step sign-in, language, help.
     public class SettingsTests
     {
         static Phone.Session OnChangePassword(User user)
