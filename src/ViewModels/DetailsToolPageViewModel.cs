@@ -8,7 +8,6 @@ using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Popup;
 using rentaLix.ServiceConfiguration;
 using static rentaLix.ServiceConfiguration.Constants;
-using TackType = rentaLix.ServiceConfiguration.Constants.GenericToolType;
 using PrisaNex.AppResource;
 using PrisaNex.Model;
 using PrisaNex.ViewModels;
@@ -307,7 +306,7 @@ namespace rentaLix.ViewModels
             if (parameters.Count != 0)
             {
                 Id = (int)parameters["TID"];
-                type = (int)TackType.Tool;
+                type = (int)GenericToolType.Tool;
                 IsBusy = true;
                 var response = await webServiceManager.MyPossessionTackData(Id, (byte)type);
                 IsBusy = false;

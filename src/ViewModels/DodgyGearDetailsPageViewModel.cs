@@ -11,7 +11,6 @@ using rentaLix.Helpers;
 using rentaLix.Popup;
 using rentaLix.ServiceConfiguration;
 using static rentaLix.ServiceConfiguration.Constants;
-using SubType = rentaLix.ServiceConfiguration.Constants.GenericToolType;
 using PrisaNex.AppResource;
 using PrisaNex.Model;
 using PrisaNex.ViewModels;
@@ -148,9 +147,9 @@ namespace rentaLix.ViewModels
                 LostId = Convert.ToInt32(parameters["LostId"] as string);
                 TypeId = Convert.ToInt32(parameters["TypeId"] as string);
                 DeviceId = Convert.ToInt32(parameters["DeviceId"] as string);
-                if (TypeId == (int)SubType.Horse || TypeId == (int)SubType.Pet)
+                if (TypeId == (int)GenericToolType.Horse || TypeId == (int)GenericToolType.Pet)
                 {
-                    if (TypeId == (int)SubType.Horse)
+                    if (TypeId == (int)GenericToolType.Horse)
                     {
                         Title = AppResources.HorseDetails;
                     }
@@ -161,14 +160,14 @@ namespace rentaLix.ViewModels
                     IsHorse = true;
                     GetHorseData();
                 }
-                else if (TypeId == (int)SubType.Personal || TypeId == (int)SubType.Tack || TypeId == (int)SubType.Tool)
+                else if (TypeId == (int)GenericToolType.Personal || TypeId == (int)GenericToolType.Tack || TypeId == (int)GenericToolType.Tool)
                 {
-                    if (TypeId == (int)SubType.Personal)
+                    if (TypeId == (int)GenericToolType.Personal)
                     {
                         Title = AppResources.PersonalDetails;
                         IsPersonal = true;
                     }
-                    else if (TypeId == (int)SubType.Tack)
+                    else if (TypeId == (int)GenericToolType.Tack)
                     {
                         Title = AppResources.TackDetails;
                         IsTack = true;
@@ -279,11 +278,11 @@ namespace rentaLix.ViewModels
         {
             try
             {
-                if (TypeId == (int)SubType.Horse || TypeId == (int)SubType.Pet)
+                if (TypeId == (int)GenericToolType.Horse || TypeId == (int)GenericToolType.Pet)
                 {
                     await CommanHelper.SavePictureInAlbum(EquineID != null ? EquineID.Trim().Replace(" ", "") : Guid.NewGuid().ToString());
                 }
-                else if (TypeId == (int)SubType.Tack)
+                else if (TypeId == (int)GenericToolType.Tack)
                 {
                     await CommanHelper.SavePictureInAlbum(IDNumber?.Trim().Replace(" ", "") != null ? IDNumber?.Trim().Replace(" ", "") : Guid.NewGuid().ToString());
                 }
@@ -312,15 +311,15 @@ namespace rentaLix.ViewModels
                 await PopupNavigation.Instance.PushAsync(new ConfirmAsync(AppResources.Share + " " + Title, new List<string> { AppResources.Details, AppResources.Picture }, async (x) =>
                 {
                     string shareText = string.Empty;
-                    if (TypeId == (int)SubType.Horse)
+                    if (TypeId == (int)GenericToolType.Horse)
                     {
                         shareText = "Horse Type : " + Type + "\nBreed : " + Breed + "\nColur : " + Color + "\nEquine ID : " + EquineID + "\nDescription : " + Description;
                     }
-                    else if (TypeId == (int)SubType.Pet)
+                    else if (TypeId == (int)GenericToolType.Pet)
                     {
                         shareText = "Pet Type : " + Type + "\nBreed : " + Breed + "\nColur : " + Color + "\nEquine ID : " + EquineID + "\nDescription : " + Description;
                     }
-                    else if (TypeId == (int)SubType.Tack)
+                    else if (TypeId == (int)GenericToolType.Tack)
                     {
                         shareText = "Tack Type : " + Type + "\nMaker : " + Maker + "\nModel : " + Model + "\nID Number : " + IDNumber + "\nDescription : " + Description;
                     }

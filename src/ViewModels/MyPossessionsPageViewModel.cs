@@ -9,6 +9,7 @@ using PrisaNex.Model;
 using Xamarin.Essentials;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.ServiceConfiguration;
+using static rentaLix.Common.Constant;
 using Rg.Plugins.Popup.Services;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
@@ -188,19 +189,19 @@ namespace rentaLix.ViewModels
                     switch (x.RecordType)
                     {
                         case 5:
-                            await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.DetailsPersonalPage), navigationParams);                            
+                            await _navigationService.NavigateAsync(nameof(Pages.DetailsPersonalPage), navigationParams);                            
                             break;
                         case 1:
-                            await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.DetailsTackPage), navigationParams);                            
+                            await _navigationService.NavigateAsync(nameof(Pages.DetailsTackPage), navigationParams);                            
                             break;
                         case 2:
-                            await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.DetailsHorsePage), navigationParams);                            
+                            await _navigationService.NavigateAsync(nameof(Pages.DetailsHorsePage), navigationParams);                            
                             break;
                         case 4:
-                            await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.DetailsPetPage), navigationParams);                            
+                            await _navigationService.NavigateAsync(nameof(Pages.DetailsPetPage), navigationParams);                            
                             break;
                         case 3:
-                            await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.DetailsToolPage), navigationParams);
+                            await _navigationService.NavigateAsync(nameof(Pages.DetailsToolPage), navigationParams);
                             break;
                     }
                 });

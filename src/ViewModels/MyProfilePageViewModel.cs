@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.ServiceConfiguration;
+using static rentaLix.Common.Constant;
 
 namespace rentaLix.ViewModels
 {
@@ -256,7 +257,7 @@ namespace rentaLix.ViewModels
             {
                 return new DelegateCommand(() =>
                 {
-                    _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.SubscriptionPage), ("PackageID" , Packageid));
+                    _navigationService.NavigateAsync(nameof(Pages.SubscriptionPage), ("PackageID" , Packageid));
                 });
             }
         }
@@ -271,7 +272,7 @@ namespace rentaLix.ViewModels
                 {
                     var navigationParams = new NavigationParameters();
                     navigationParams.Add("obj", obj);
-                    await _navigationService.NavigateAsync(nameof(Page_Event_Tab_View.EditUserDetailsPage), navigationParams);
+                    await _navigationService.NavigateAsync(nameof(Pages.EditUserDetailsPage), navigationParams);
                 });
             }
         }

@@ -10,7 +10,13 @@ namespace rentaLix.Common
             SubscriptionPage,
             DashBoardPage,
             HomePage,
-            LoginPage
+            LoginPage,
+            EditUserDetailsPage,
+            DetailsPersonalPage,
+            DetailsTackPage,
+            DetailsHorsePage,
+            DetailsPetPage,
+            DetailsToolPage
         }
     }
 }
