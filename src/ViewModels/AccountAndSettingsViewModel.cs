@@ -89,7 +89,7 @@ namespace rentaLix.ViewModels
         public async Task getAppLanguageAsync()
         {
             IsBusy = true;
-            WebServiceResult<List<CSelectItem>> result = await webServiceManager.GetAppLanguageList(24);
+            WebServiceResult<List<CSelectItem>> result = await webServiceManager.GetAppLanguageList((int)AppNames.PrisaNex);
             LanguageList = result.Data ?? new List<CSelectItem>();
             IsBusy = false;
             string json = JsonConvert.SerializeObject(LanguageList);

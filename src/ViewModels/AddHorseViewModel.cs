@@ -243,7 +243,7 @@ namespace rentaLix.ViewModels
             }
             else
             {
-               var qc = await localEnvironmentalHelper.Search_offline_GetPossessionsType(2);
+               var qc = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Horse);
                 if (qc!=null)
                 {
                     HorseTypeList = new ObservableCollection<ItemModel>(qc);
@@ -376,7 +376,7 @@ namespace rentaLix.ViewModels
                         HorseImageList = Item.HorseImageList,
                         HorseDetailID = HorseDetailID,
                         Name =Name,
-                        RecordType = 2,
+                        RecordType = (byte)Constants.GenericToolType.Horse,
                         PrimaryID = Guid.NewGuid()
 
 
@@ -413,7 +413,7 @@ namespace rentaLix.ViewModels
                             Totl_Tool_Used = Totl_Tool_Used + 4;
                             if (HorseDetailID == 0) Preferences.Set("Totl_Tool_Used", Totl_Tool_Used);
                             LocalDBIndexModel index = new LocalDBIndexModel();
-                            index.Type = 2;
+                            index.Type = (int)Constants.GenericToolType.Horse;
                             index.TypeStr = "Horse";
                             index.PrimaryID = model.PrimaryID;
                             index.SavedDate = DateTime.Now;

@@ -386,7 +386,7 @@ namespace rentaLix.ViewModels
                             var model = new SaveTackModel
                             {
                                 AppName = AppNames.PrisaNex,
-                                RecordType = 5,
+                                RecordType = (int)Constants.GenericToolType.Personal,
                                 Description = Description?.Trim(),
                                 Maker = Make,
                                 CreatedBy = Preferences.Get("UserID", 0),
@@ -427,7 +427,7 @@ namespace rentaLix.ViewModels
                                     if (TackID == 0) Preferences.Set("Totl_Tool_Used", ImageCount);
                                     var indexModel = new LocalDBIndexModel()
                                     {
-                                        Type = 5,
+                                        Type = (int)Constants.GenericToolType.Personal,
                                         TypeStr = "Personal",
                                         PrimaryID = model.PrimaryID,
                                         SavedDate = DateTime.Now

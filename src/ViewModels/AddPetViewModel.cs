@@ -226,7 +226,7 @@ namespace rentaLix.ViewModels
             {
                 IsBusy = true;
                 LoadingText = AppResources.Pleasewait;
-                WebServiceResult<ObservableCollection<ItemModel>> result = await webServiceManager.PetTypeList(4);
+                WebServiceResult<ObservableCollection<ItemModel>> result = await webServiceManager.PetTypeList((int)Constants.GenericToolType.Pet);
                 IsBusy = false;
                 if (result.ErrorCode == 0)
                 {
@@ -239,7 +239,7 @@ namespace rentaLix.ViewModels
             }
             else
             {
-                var petRes = await localEnvironmentalHelper.Search_offline_GetPossessionsType(4);
+                var petRes = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Pet);
                 if (petRes != null)
                     PetTypeList = new ObservableCollection<ItemModel>(petRes);
             }
@@ -407,7 +407,7 @@ namespace rentaLix.ViewModels
                               HorseImageList = ImageDta.ToList(),
                               HorseDetailID = PetDetailID,
                               Name = Name,
-                              RecordType = 4,
+                              RecordType = (byte)Constants.GenericToolType.Pet,
                               PrimaryID = Guid.NewGuid(),
                           };
                           if (Constants.Internet)
@@ -440,7 +440,7 @@ namespace rentaLix.ViewModels
                                   res = res + 2;
                                   if (PetDetailID == 0) Preferences.Set("Totl_Tool_Used", res);
                                   LocalDBIndexModel localDBIndexModel = new LocalDBIndexModel();
-                                  localDBIndexModel.Type = 4;
+                                  localDBIndexModel.Type = (int)Constants.GenericToolType.Pet;
                                   localDBIndexModel.TypeStr = "Pet";
                                   localDBIndexModel.PrimaryID = model.PrimaryID;
                                   localDBIndexModel.SavedDate = DateTime.Now;

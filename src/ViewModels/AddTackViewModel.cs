@@ -290,7 +290,7 @@ namespace rentaLix.ViewModels
             {
                 IsBusy = true;
                 this.LoadingText = AppResources.Pleasewait;
-                var response = await webServiceManager.PetTypeList(1);
+                var response = await webServiceManager.PetTypeList((int)Constants.GenericToolType.Tack);
                 IsBusy = false;
                 if (response.ErrorCode == 0)
                 {
@@ -303,7 +303,7 @@ namespace rentaLix.ViewModels
             }
             else
             {
-                var listModel = await localEnvironmentalHelper.Search_offline_GetPossessionsType(1);
+                var listModel = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Tack);
                 if (listModel != null)
                 {
                     this.TakeType = new ObservableCollection<ItemModel>(listModel);
@@ -397,7 +397,7 @@ namespace rentaLix.ViewModels
                     var objTack = new SaveTackModel()
                     {
                         AppName = AppNames.PrisaNex,
-                        RecordType = 1,
+                        RecordType = (int)Constants.GenericToolType.Tack,
                         Description = this.Description?.Trim(),
                         TackTypeID = Convert.ToInt32(TakeType.Where(x => x.Text == TackType).FirstOrDefault().Value),
                         Maker = this.Make,
@@ -439,7 +439,7 @@ namespace rentaLix.ViewModels
                             if (this.TackID == 0) Preferences.Set("Totl_Tool_Used", totl_tool_count);
 
                             PrisaNex.Model.LocalDBIndexModel indexmodel = new PrisaNex.Model.LocalDBIndexModel();
-                            indexmodel.Type = 1;
+                            indexmodel.Type = (int)Constants.GenericToolType.Tack;
                             indexmodel.TypeStr = "Tack";
                             indexmodel.PrimaryID = objTack.PrimaryID;                            
                             indexmodel.SavedDate = DateTime.Now;

@@ -337,7 +337,7 @@ namespace rentaLix.ViewModels
                     var model = new SaveTackModel
                     {
                         AppName = AppNames.PrisaNex,
-                        RecordType = 3,
+                        RecordType = (int)Constants.GenericToolType.Tool,
                         Description = Description?.Trim(),
                         TackTypeID = 20,
                         Maker = Make,

@@ -298,7 +298,7 @@ namespace rentaLix.ViewModels
             if (parameters.Count != 0)
             {
                 Id = (int)parameters["TID"];
-                type = 2;
+                type = (int)GenericToolType.Horse;
 
                 IsBusy = true;
                 WebServiceResult<HorseListModel> result = await webServiceManager.MyPossessionHorseData(Id, (byte)type);

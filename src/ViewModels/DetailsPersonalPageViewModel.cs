@@ -289,7 +289,7 @@ namespace rentaLix.ViewModels
             if (parameters.Count != 0)
             {
                 Id = (int)parameters["TID"];
-                type = 5;
+                type = (int)GenericToolType.Personal;
 
                 IsBusy = true;
                 WebServiceResult<SaveTackModel> result = await webServiceManager.MyPossessionTackData(Id , (byte)type);

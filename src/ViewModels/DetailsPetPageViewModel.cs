@@ -222,7 +222,7 @@ namespace rentaLix.ViewModels
                                 {
                                     IsBusy = true;
                                     LoadingText = AppResources.Pleasewait;
-                                    WebServiceResult<bool> res = await webServiceManager.SaveToolFoundReport(HorseId, 4);
+                                    WebServiceResult<bool> res = await webServiceManager.SaveToolFoundReport(HorseId, (int)GenericToolType.Pet);
                                     IsBusy = false;
                                     if (res.ErrorCode == 0)
                                     {
@@ -385,7 +385,7 @@ namespace rentaLix.ViewModels
             {
                 Id = (int)parameters["TID"];
 
-                type = 4;
+                type = (int)GenericToolType.Pet;
                 IsBusy = true;
                 var result = await webServiceManager.MyPossessionHorseData(Id, (byte)type);
                 IsBusy = false;

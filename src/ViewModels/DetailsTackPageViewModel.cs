@@ -210,7 +210,7 @@ namespace rentaLix.ViewModels
                                 {
                                     IsBusy = true;
                                     LoadingText = AppResources.Pleasewait;
-                                    WebServiceResult<bool> res = await webServiceManager.SaveToolFoundReport(TackId, 1);
+                                    WebServiceResult<bool> res = await webServiceManager.SaveToolFoundReport(TackId, (int)GenericToolType.Tack);
                                     IsBusy = false;
                                     if (res.ErrorCode == 0)
                                     {
@@ -372,7 +372,7 @@ namespace rentaLix.ViewModels
             {
                 Id = (int)parameters["TID"];
 
-                type = 1;
+                type = (int)GenericToolType.Tack;
                 IsBusy = true;
                 var result = await webServiceManager.MyPossessionTackData(Id, (byte)type);
                 IsBusy = false;

@@ -147,11 +147,11 @@ namespace rentaLix.ViewModels
         });
         public DelegateCommand SearchCommand => new DelegateCommand(async () => {
             List<ModelforList> item = new List<ModelforList>() {
-                new ModelforList() { Text = AppResources.Personal, Value = 5 },
-                new ModelforList() { Text = AppResources.Horse, Value = 2 },
-                new ModelforList() { Text = AppResources.Tack,Value = 1 },
-                new ModelforList() { Text = AppResources.Pet, Value = 4 },
-                new ModelforList() { Text = AppResources.Tool, Value = 3 }
+                new ModelforList() { Text = AppResources.Personal, Value = (int)Constants.GenericToolType.Personal },
+                new ModelforList() { Text = AppResources.Horse, Value = (int)Constants.GenericToolType.Horse },
+                new ModelforList() { Text = AppResources.Tack,Value = (int)Constants.GenericToolType.Tack },
+                new ModelforList() { Text = AppResources.Pet, Value = (int)Constants.GenericToolType.Pet },
+                new ModelforList() { Text = AppResources.Tool, Value = (int)Constants.GenericToolType.Tool }
             };
             await PopupNavigation.Instance.PushAsync(new PossessionsListPopup(item, async (x) =>
             {

@@ -485,7 +485,7 @@ namespace rentaLix.ViewModels
         public async Task getAppLanguageAsync()
         {
             IsBusy = true;
-            var temps = await webServiceManager.GetAppLanguageList(24);
+            var temps = await webServiceManager.GetAppLanguageList((int)AppNames.PrisaNex);
             LanguageList = temps.Data;
             IsBusy = false;
            var CountryItems= JsonConvert.SerializeObject(LanguageList);

@@ -188,19 +188,19 @@ namespace rentaLix.ViewModels
                     navigationParams.Add("TID", x.TackID);
                     switch (x.RecordType)
                     {
-                        case 5:
+                        case (int)Constants.GenericToolType.Personal:
                             await _navigationService.NavigateAsync(nameof(Pages.DetailsPersonalPage), navigationParams);                            
                             break;
-                        case 1:
+                        case (int)Constants.GenericToolType.Tack:
                             await _navigationService.NavigateAsync(nameof(Pages.DetailsTackPage), navigationParams);                            
                             break;
-                        case 2:
+                        case (int)Constants.GenericToolType.Horse:
                             await _navigationService.NavigateAsync(nameof(Pages.DetailsHorsePage), navigationParams);                            
                             break;
-                        case 4:
+                        case (int)Constants.GenericToolType.Pet:
                             await _navigationService.NavigateAsync(nameof(Pages.DetailsPetPage), navigationParams);                            
                             break;
-                        case 3:
+                        case (int)Constants.GenericToolType.Tool:
                             await _navigationService.NavigateAsync(nameof(Pages.DetailsToolPage), navigationParams);
                             break;
                     }

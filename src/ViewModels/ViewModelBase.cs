@@ -328,7 +328,7 @@ namespace rentaLix.ViewModels
                     {
                         foreach (var item in IndexItemList)
                         {
-                            if (item.Type == 3 || item.Type == 1 || item.Type == 5)
+                            if (item.Type == (int)Constants.GenericToolType.Tool || item.Type == (int)Constants.GenericToolType.Tack || item.Type == (int)Constants.GenericToolType.Personal)
                             {
                                 var data = await localEnvironmentalHelper.Search_Tack_FromLocalDB(item.PrimaryID);
 
@@ -348,7 +348,7 @@ namespace rentaLix.ViewModels
                                     }
                                 }
                             }
-                            else if (item.Type == 4)
+                            else if (item.Type == (int)Constants.GenericToolType.Pet)
                             {
 
                                 var data = await localEnvironmentalHelper.Search_Pet_FromLocalDB(item.PrimaryID);
@@ -373,7 +373,7 @@ namespace rentaLix.ViewModels
 
                                 }
                             }
-                            else if (item.Type == 2)
+                            else if (item.Type == (int)Constants.GenericToolType.Horse)
                             {
                                 var data = await localEnvironmentalHelper.Search_Pet_FromLocalDB(item.PrimaryID);
 
@@ -459,37 +459,37 @@ namespace rentaLix.ViewModels
 
 
                     //Pet Type
-                    var dataOfflineGetPossessionsType = await localEnvironmentalHelper.Search_offline_GetPossessionsType(4);
+                    var dataOfflineGetPossessionsType = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Pet);
                     if (dataOfflineGetPossessionsType.Count <= 0)
                     {
-                        var PossessionsType = await webServiceManager.PetTypeList(4);
+                        var PossessionsType = await webServiceManager.PetTypeList((int)Constants.GenericToolType.Pet);
                         IsBusy = false;
                         if (PossessionsType.ErrorCode == 0)
                         {
                             foreach (var p in PossessionsType.Data)
-                                p.Type = 4;
+                                p.Type = (int)Constants.GenericToolType.Pet;
 
                             await localEnvironmentalHelper.Add_PetTypeList_InLocalDb(PossessionsType.Data);
                         }
                     }
 
-                    //Tool Type
-                    var dataOfflineGetToolType = await localEnvironmentalHelper.Search_offline_GetPossessionsType(1);
-                    if (dataOfflineGetToolType.Count <= 0)
+                    //Tack Type
+                    var dataOfflineGetTackType = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Tack);
+                    if (dataOfflineGetTackType.Count <= 0)
                     {
-                        var PossessionsType = await webServiceManager.PetTypeList(1);
+                        var PossessionsType = await webServiceManager.PetTypeList((int)Constants.GenericToolType.Tack);
                         IsBusy = false;
                         if (PossessionsType.ErrorCode == 0)
                         {
                             foreach (var p in PossessionsType.Data)
-                                p.Type = 1;
+                                p.Type = (int)Constants.GenericToolType.Tack;
 
                             await localEnvironmentalHelper.Add_PetTypeList_InLocalDb(PossessionsType.Data);
                         }
                     }
 
                     //Horse Type
-                    var dataOfflineGetHorseType = await localEnvironmentalHelper.Search_offline_GetPossessionsType(2);
+                    var dataOfflineGetHorseType = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Horse);
                     if (dataOfflineGetHorseType.Count <= 0)
                     {
                         var PossessionsType = await webServiceManager.HorseTypeList();
@@ -497,7 +497,7 @@ namespace rentaLix.ViewModels
                         if (PossessionsType.ErrorCode == 0)
                         {
                             foreach (var p in PossessionsType.Data)
-                                p.Type = 2;
+                                p.Type = (int)Constants.GenericToolType.Horse;
 
                             await localEnvironmentalHelper.Add_PetTypeList_InLocalDb(PossessionsType.Data);
                         }

@@ -12,8 +12,8 @@ namespace rentaLix.Views
         public HelpPage()
         {
             InitializeComponent();
-            string isInDarkMode = Xamarin.Forms.Application.Current.RequestedTheme.ToString() == "Dark" ? "true" : "false";
-            url.Source = Constants.ImageUrl + "dornetor/Home/userguideapp?Roleid=" + 44.ToString() + "&LanguageID=" + Preferences.Get("CountryId", "0")
+            string isInDarkMode = Xamarin.Forms.Application.Current.RequestedTheme == OSAppTheme.Dark ? "true" : "false";
+            url.Source = Constants.ImageUrl + "dornetor/Home/userguideapp?Roleid=" + 44 + "&LanguageID=" + Preferences.Get("CountryId", "0")
                 + "&IsInDarkMode="+ isInDarkMode + "&v=" + DateTime.Now.ToString("mmss");
             url.Navigating += (s, e) => Loader.IsVisible = true;
             url.Navigated += (s, e) => Loader.IsVisible = false;
