@@ -20,7 +20,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.InsertAllAsync(obj);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -36,7 +36,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.Table<MyPossessionsListModel>().ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -60,7 +60,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.InsertAsync(obj);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -75,7 +75,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.Table<SaveHorseModel>().ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -93,7 +93,7 @@ namespace PrisaNex.LocalDataHelper
                                          .Where(i => i.PrimaryID == Gid)
                                          .FirstOrDefaultAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -109,7 +109,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.DeleteAsync<SaveHorseModel>(guid);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return -1;
             }
@@ -126,7 +126,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.InsertAsync(obj);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -141,7 +141,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.Table<SaveTackModel>().ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -159,7 +159,7 @@ namespace PrisaNex.LocalDataHelper
                                          .Where(i => i.PrimaryID == Gid)
                                          .FirstOrDefaultAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -175,7 +175,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.DeleteAsync<SaveTackModel>(guid);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return -1;
             }
@@ -187,7 +187,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.InsertAllAsync(obj);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -199,7 +199,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.Table<ItemModel>().ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -211,10 +211,9 @@ namespace PrisaNex.LocalDataHelper
             try
             {
 
-                List<ItemModel> posseionModelList = await App.Database.Table<ItemModel>().Where(i => i.Type == val).ToListAsync();
-                return posseionModelList;
+                return await App.Database.Table<ItemModel>().Where(i => i.Type == val).ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -231,7 +230,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.InsertAsync(obj);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return 0;
             }
@@ -246,7 +245,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.Table<LocalDBIndexModel>().ToListAsync();
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return null;
             }
@@ -262,7 +261,7 @@ namespace PrisaNex.LocalDataHelper
             {
                 return await App.Database.DeleteAsync<LocalDBIndexModel>(guid);
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 return -1;
             }

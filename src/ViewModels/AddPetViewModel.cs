@@ -78,7 +78,7 @@ namespace rentaLix.ViewModels
             get { return item; }
             private set
             {
-                item = value as HorseListModel;
+                item = value;
             }
         }
 

@@ -120,9 +120,8 @@ namespace rentaLix.ViewModels
             GetList();
         }
 
-        private async Task ExecuteNavigateCommand(PageModel obj)
+        private async Task ExecuteNavigateCommand(PageModel x)
         {
-            var x = obj;
             if (x.Title == AppResource.AppResources.Logout)
             {
                 Preferences.Set("access_token", "");

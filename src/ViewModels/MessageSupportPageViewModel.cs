@@ -103,7 +103,7 @@ namespace rentaLix.ViewModels
 
                         SupportMessageModel obj = new SupportMessageModel
                         {
-                            DeviceType = Device.RuntimePlatform.ToString(),
+                            DeviceType = Device.RuntimePlatform,
                             BugPicture = picture,
                             Description = Description,
                             Subject = Value,

@@ -61,7 +61,7 @@ namespace rentaLix.ViewModels
                 {
                     DeviceDetailsModel deviceDetailsModel = new()
                     {
-                        CreatedBy = Convert.ToInt32(Xamarin.Essentials.Preferences.Get("UserID", 0)),
+                        CreatedBy = Xamarin.Essentials.Preferences.Get("UserID", 0),
                         AppId = AppNames.PrisaNex,
                         DeviceToken = Xamarin.Essentials.Preferences.Get("NotificationToken", ""),
                         Manufacturer = DeviceInfo.Manufacturer,
@@ -76,7 +76,7 @@ namespace rentaLix.ViewModels
                     }
                     AppDetails appDetails = new()
                     {
-                        CreatedBy = Convert.ToInt32(Xamarin.Essentials.Preferences.Get("UserID", 0)),
+                        CreatedBy = Xamarin.Essentials.Preferences.Get("UserID", 0),
                         AppName = AppNames.PrisaNex,
                         Platform = Device.RuntimePlatform,
                         CurrentVersion = Device.RuntimePlatform == "Android" ? AppInfo.VersionString : AppInfo.BuildString,
@@ -184,7 +184,7 @@ namespace rentaLix.ViewModels
                         {
 
                             IsBusy = true;
-                            var package = await webServiceManager.ToolUserBoughtPackageApi(Convert.ToInt32(Xamarin.Essentials.Preferences.Get("UserID", 0)));
+                            var package = await webServiceManager.ToolUserBoughtPackageApi(Xamarin.Essentials.Preferences.Get("UserID", 0));
                             IsBusy = false;
                             if (package.ErrorCode == 0)
                             {
@@ -248,7 +248,7 @@ namespace rentaLix.ViewModels
         {
             if (string.IsNullOrEmpty(NotificationClass.Id))
             {
-                var package = await webServiceManager.ToolUserBoughtPackageApi(Convert.ToInt32(Xamarin.Essentials.Preferences.Get("UserID", 0)));
+                var package = await webServiceManager.ToolUserBoughtPackageApi(Xamarin.Essentials.Preferences.Get("UserID", 0));
                 if (package.ErrorCode == 0)
                 {
                     if (package.Data.strSubscriptionUpto.ToLower().Equals("expired"))

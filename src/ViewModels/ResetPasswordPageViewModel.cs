@@ -1,7 +1,6 @@
 using Prism.Commands;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
@@ -256,7 +255,7 @@ namespace rentaLix.ViewModels
                
                 if (!Constants.Internet && name != "Cancel")
                 {
-                    await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.NoInternetConnection, AppResources.Checkyourinternetconnection));
+                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.NoInternetConnection, AppResources.Checkyourinternetconnection));
                     return;
                 }
                 switch (name)
@@ -269,7 +268,7 @@ namespace rentaLix.ViewModels
                         IsBusy = true;
                         if (string.IsNullOrEmpty(Password?.Trim()) && string.IsNullOrEmpty(ConfirmPassword?.Trim()))
                         {
-                            await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.Alert, AppResources.Confirmpasswordcantbeempty));
+                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, AppResources.Confirmpasswordcantbeempty));
                             return;
                         }
                         if (ValidationText == AppResources.Weak)
@@ -280,7 +279,7 @@ namespace rentaLix.ViewModels
 
                         if (Password != ConfirmPassword)
                         {
-                            await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.Alert,AppResources.PasswordConfirmPassworddonotmatch));
+                            await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert,AppResources.PasswordConfirmPassworddonotmatch));
                             return;
                         }
                         IsValidationVisible = false;
@@ -304,7 +303,7 @@ namespace rentaLix.ViewModels
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.Failed, reset.ErrorMessage));
+                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, reset.ErrorMessage));
                                 return;
                             }
 
@@ -330,7 +329,7 @@ namespace rentaLix.ViewModels
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync((PopupPage)new AlertPop_Up(AppResources.Failed, reset.ErrorMessage));
+                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, reset.ErrorMessage));
                                 return;
                             }
                         }

@@ -621,8 +621,8 @@ namespace rentaLix.ViewModels
                     Notes = notes,
                     Vehicleimage = NewImageData,
                     UserID = Preferences.Get("UserID", 0),
-                    Latitude = Convert.ToDecimal(lat),
-                    Longitude = Convert.ToDecimal(lon)
+                    Latitude = lat,
+                    Longitude = lon
                 });
                 IsBusy = false;
                 if (response.ErrorCode == 0)

@@ -23,9 +23,7 @@ namespace rentaLix.Views
 
             TheCarousel.PositionChanged += AnimateToNewVisibleImage;
 
-            int count = (BindingContext as DetailsHorsePageViewModel)?.TackImage?.Count ?? 0;
-
-            Indicator.Count = count;
+            Indicator.Count = (BindingContext as DetailsHorsePageViewModel)?.TackImage?.Count ?? 0;
 
             AppEventsHelper.LanguageChangeEvent += (s) =>
             {

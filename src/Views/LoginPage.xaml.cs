@@ -25,7 +25,7 @@ namespace rentaLix.Views
                 Preferences.Set("FromSignup", false);
             }
 
-            var status = await CommanHelper.CheckAndRequestPermissionAsync(new Permissions.LocationWhenInUse());
+            await CommanHelper.CheckAndRequestPermissionAsync(new Permissions.LocationWhenInUse());
 
            
                 copyRight.Text = "dorneTor 2022- " + DateTime.Now.Year;

@@ -23,13 +23,13 @@ namespace rentaLix.Views
             var pin = new Pin
             {
                 Type = PinType.Place,
-                Position = new Position(Convert.ToDouble(model.Latitude), Convert.ToDouble(model.Longitude)),
+                Position = new Position(model.Latitude, model.Longitude),
                 Label = "",
                 Icon = BitmapDescriptorFactory.DefaultMarker(Color.Red),
             };
             map.Pins.Clear();
             map.Pins.Add(pin);
-            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Convert.ToDouble(model.Latitude), Convert.ToDouble(model.Longitude)), Distance.FromMiles(0.5)), true);
+            map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(model.Latitude, model.Longitude), Distance.FromMiles(0.5)), true);
 
             map.UiSettings.CompassEnabled = false;
             map.UiSettings.MyLocationButtonEnabled = true;

@@ -2,7 +2,6 @@ using rentaLix.GlobalPopUpAndLoading;
 using rentaLix.Helpers;
 using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace rentaLix.Views
 {
@@ -273,7 +272,7 @@ namespace rentaLix.Views
 
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static object FindStaticResource(string key)

@@ -167,7 +167,7 @@ namespace rentaLix.Views
                         }
                         else
                         {
-                            viewModel.IsDOB = viewModel.IsDOB = true;
+                            viewModel.IsDOB = true;
                             viewModel.DOBMessage = PrisaNex.AppResource.AppResources.PastDate;
                         }
 
