@@ -10,14 +10,14 @@ namespace rentaLix.GlobalPopUpAndLoading
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
-        Action<string> Yes;
-        public ConfirmPopup(string _Heading, string _Message, Action<string> _Yes, string CancelButtenText = "", string OkButtenText = "", string _Note = null)
+        Action<string> _action;
+        public ConfirmPopup(string _Heading, string _Message, Action<string> action, string CancelButtenText = "", string OkButtenText = "", string _Note = null)
         {
             InitializeComponent();
             Heading.Text = _Heading;
             Message.Text = _Message;
             Note.Text = _Note;
-            Yes = _Yes;
+            _action = action;
             if (!string.IsNullOrEmpty(CancelButtenText))
                 BtnN.Text = CancelButtenText;
             if (!string.IsNullOrEmpty(OkButtenText))
@@ -27,13 +27,13 @@ namespace rentaLix.GlobalPopUpAndLoading
         private async void BtnN_Clicked(object sender, EventArgs e)
         {
             await PopupNavigation.Instance.PopAsync();
-            Yes("no");
+            _action("no");
         }
 
         private async void BtnY_Clicked(object sender, EventArgs e)
         {
             await PopupNavigation.Instance.PopAsync();
-            Yes("yes");
+            _action("yes");
         }
     }
 }

@@ -9,14 +9,14 @@ namespace rentaLix.GlobalPopUpAndLoading
     public partial class VehicleConfirmPopup : PopupPage
     {
         Action<string> _action;
-        public VehicleConfirmPopup(string Alert, string HeadingMessage, string OkText = "Yes", string CancelText = "No", Action<string> action = null)
+        public VehicleConfirmPopup(string heading, string message, string OkText = "Yes", string CancelText = "No", Action<string> action = null)
         {
             InitializeComponent();
 
             _action = action;
 
-            Heading.Text = Alert;
-            Message.Text = HeadingMessage;
+            Heading.Text = heading;
+            Message.Text = message;
             BtnN.Text = CancelText;
             BtnY.Text = OkText;
         }

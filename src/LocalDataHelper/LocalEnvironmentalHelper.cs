@@ -205,13 +205,13 @@ namespace PrisaNex.LocalDataHelper
             }
         }
 
-        public async Task<List<ItemModel>> Search_offline_GetPossessionsType(int val)
+        public async Task<List<ItemModel>> Search_offline_GetPossessionsType(int type)
         {
 
             try
             {
 
-                return await App.Database.Table<ItemModel>().Where(i => i.Type == val).ToListAsync();
+                return await App.Database.Table<ItemModel>().Where(i => i.Type == type).ToListAsync();
             }
             catch (Exception)
             {

@@ -16,13 +16,13 @@ namespace rentaLix.Popup
     {
         Action<string> _action;
         string _username;
-        public otpPopup(string Alert, string HeadingMessage, string Username, Action<string> action)
+        public otpPopup(string heading, string message, string Username, Action<string> action)
         {
             InitializeComponent();
             _action = action;
             _username = Username;
-            Heading.Text = Alert;
-            Message.Text = HeadingMessage;
+            Heading.Text = heading;
+            Message.Text = message;
         }
         private void Code_TextChanged(object sender, TextChangedEventArgs e)
         {

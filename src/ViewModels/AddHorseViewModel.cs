@@ -219,10 +219,10 @@ namespace rentaLix.ViewModels
             _navigationService = navigationService;
             webServiceManager = new WebServiceManager();
             localEnvironmentalHelper = new PrisaNex.LocalDataHelper.LocalEnvironmentalHelper();
-            GetTackTypeAsync();
+            GetHorseTypeAsync();
         }
 
-        public async Task GetTackTypeAsync()
+        public async Task GetHorseTypeAsync()
         {
             if (Constants.Internet)
             {
@@ -243,10 +243,10 @@ namespace rentaLix.ViewModels
             }
             else
             {
-               var qc = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Horse);
-                if (qc!=null)
+               var horseTypes = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Horse);
+                if (horseTypes!=null)
                 {
-                    HorseTypeList = new ObservableCollection<ItemModel>(qc);
+                    HorseTypeList = new ObservableCollection<ItemModel>(horseTypes);
                 }
             }
         }

@@ -297,9 +297,9 @@ namespace rentaLix.ViewModels
                                     Application.Current.MainPage.Navigation.PopModalAsync();
                                 });
                             };
-                            var sierPage = new NavigationPage(scannerPage);
-                            sierPage.ToolbarItems.Add(cancelItem);
-                            await Application.Current.MainPage.Navigation.PushModalAsync(sierPage);
+                            var navPage = new NavigationPage(scannerPage);
+                            navPage.ToolbarItems.Add(cancelItem);
+                            await Application.Current.MainPage.Navigation.PushModalAsync(navPage);
                         }
 
                     }

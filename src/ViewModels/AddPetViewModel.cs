@@ -66,7 +66,7 @@ namespace rentaLix.ViewModels
             webServiceManager = new WebServiceManager();
             localEnvironmentalHelper = new LocalEnvironmentalHelper();
             ImageDta = new ObservableCollection<ImagePathList> { new ImagePathList { ImageData = null, ImageSource = "", ImageID = 0 }, new ImagePathList { ImageData = null, ImageSource = "", ImageID = 1 } };
-            GetTackTypeAsync();
+            GetPetTypeAsync();
         }
 
         #region-----saveHorse details-------
@@ -220,7 +220,7 @@ namespace rentaLix.ViewModels
             }
         }
 
-        public async Task GetTackTypeAsync()
+        public async Task GetPetTypeAsync()
         {
             if (Constants.Internet)
             {

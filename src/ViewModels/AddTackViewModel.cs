@@ -88,16 +88,16 @@ namespace rentaLix.ViewModels
             }
         }
 
-        private ObservableCollection<ItemModel> _TakeType;
-        public ObservableCollection<ItemModel> TakeType
+        private ObservableCollection<ItemModel> _TackTypeList;
+        public ObservableCollection<ItemModel> TackTypeList
         {
             get
             {
-                return _TakeType;
+                return _TackTypeList;
             }
             set
             {
-                SetProperty(ref _TakeType, value);
+                SetProperty(ref _TackTypeList, value);
             }
         }
         public SaveTackModel TackModel { get; set; }
@@ -294,7 +294,7 @@ namespace rentaLix.ViewModels
                 IsBusy = false;
                 if (response.ErrorCode == 0)
                 {
-                    this.TakeType = response.Data;
+                    this.TackTypeList = response.Data;
                 }
                 else
                 {
@@ -306,7 +306,7 @@ namespace rentaLix.ViewModels
                 var listModel = await localEnvironmentalHelper.Search_offline_GetPossessionsType((int)Constants.GenericToolType.Tack);
                 if (listModel != null)
                 {
-                    this.TakeType = new ObservableCollection<ItemModel>(listModel);
+                    this.TackTypeList = new ObservableCollection<ItemModel>(listModel);
                 }
 
             }
@@ -316,7 +316,7 @@ namespace rentaLix.ViewModels
             try
             {
                 CanExecute = false;
-                await PopupNavigation.Instance.PushAsync(new ConfirmAsync(AppResources.TackType, TakeType.Select(x => x.Text).ToList(), (x) => { TackType = x; }));
+                await PopupNavigation.Instance.PushAsync(new ConfirmAsync(AppResources.TackType, TackTypeList.Select(x => x.Text).ToList(), (x) => { TackType = x; }));
             }
             catch (Exception e)
             {
@@ -358,7 +358,7 @@ namespace rentaLix.ViewModels
                     return;
                 }
 
-                if (TakeType?.Any(x => x.Text == TackType) != true) TackType = string.Empty; // a type not in the list is not chosen
+                if (TackTypeList?.Any(x => x.Text == TackType) != true) TackType = string.Empty; // a type not in the list is not chosen
                 if (string.IsNullOrEmpty(TackType))
                 {
                     this.IsTackType = true;
@@ -399,7 +399,7 @@ namespace rentaLix.ViewModels
                         AppName = AppNames.PrisaNex,
                         RecordType = (int)Constants.GenericToolType.Tack,
                         Description = this.Description?.Trim(),
-                        TackTypeID = Convert.ToInt32(TakeType.Where(x => x.Text == TackType).FirstOrDefault().Value),
+                        TackTypeID = Convert.ToInt32(TackTypeList.Where(x => x.Text == TackType).FirstOrDefault().Value),
                         Maker = this.Make,
                         Model = this.Model,
                         CreatedBy = Preferences.Get("UserID", 0),
@@ -533,7 +533,7 @@ namespace rentaLix.ViewModels
                 else
                 {
                     this.TackModel.Description = this?.Description?.Trim();
-                    this.TackModel.TackTypeID = Convert.ToInt32(TakeType.Where(x => x.Text == TackType).FirstOrDefault().Value);
+                    this.TackModel.TackTypeID = Convert.ToInt32(TackTypeList.Where(x => x.Text == TackType).FirstOrDefault().Value);
                     this.TackModel.TackType = this.TackType;
                     this.TackModel.Maker = this.Make;
                     this.TackModel.Model = this.Model;

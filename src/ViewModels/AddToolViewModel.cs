@@ -132,18 +132,17 @@ namespace rentaLix.ViewModels
             {
                 if (parameters["obj"] != null)
                 {
-                    //// Tool Done //
-                    var toolDate = parameters["obj"] as SaveTackModel;
+                    var tool = parameters["obj"] as SaveTackModel;
 
                     toolModel = parameters["obj"] as SaveTackModel;
                     IsToolCreated = false;
-                    Description = toolDate.Description;
-                    Make = toolDate.Maker;
-                    SerialNo = toolDate.IDNumber;
-                    UniqueID = toolDate.UniqueID;
-                    Model = toolDate.Model;
-                    TackID = toolDate.TackID;
-                    RecordType = toolDate.RecordType.HasValue ? toolDate.RecordType.Value : 0;
+                    Description = tool.Description;
+                    Make = tool.Maker;
+                    SerialNo = tool.IDNumber;
+                    UniqueID = tool.UniqueID;
+                    Model = tool.Model;
+                    TackID = tool.TackID;
+                    RecordType = tool.RecordType.HasValue ? tool.RecordType.Value : 0;
                     ButtonText = RecordType != 0 ? AppResources.Update : AppResources.Save;
                     TackImage.Clear();
                     TackImage.Add(new ImageModel
@@ -151,18 +150,18 @@ namespace rentaLix.ViewModels
                         Icon = "ﻸ",
                         IsEdit = true,
                         IsImage = true,
-                        ImageData = toolDate?.ImageList[0]?.ImageData,
-                        ImagePath = toolDate?.ImageList[0]?.ImagePath,
-                        ImageSource = !string.IsNullOrEmpty(toolDate?.ImageList[0]?.ImagePath) ? toolDate?.ImageList[0]?.ImagePath : toolDate?.ImageList[0]?.ImageSource,
-                        ImageID = toolDate.ImageList[0].ImageID,
+                        ImageData = tool?.ImageList[0]?.ImageData,
+                        ImagePath = tool?.ImageList[0]?.ImagePath,
+                        ImageSource = !string.IsNullOrEmpty(tool?.ImageList[0]?.ImagePath) ? tool?.ImageList[0]?.ImagePath : tool?.ImageList[0]?.ImageSource,
+                        ImageID = tool.ImageList[0].ImageID,
                         ImageNumber = AppResources.PrimaryImage,
                         IsRemove = false
                     });
-                    int newImgID = toolDate.ImageList.Select(a => a.ImageID).Max();
+                    int maxImageID = tool.ImageList.Select(a => a.ImageID).Max();
 
-                    if (toolDate.ImageList?.Count==1)
+                    if (tool.ImageList?.Count==1)
                     {
-                        RemoveImageID = newImgID + 1;
+                        RemoveImageID = maxImageID + 1;
                         TackImage.Add(new ImageModel { Icon = "ﻸ", IsEdit = false, IsImage = false, ImageData = null, ImageID =RemoveImageID, ImageNumber = "", IsRemove=false });
 
                     }
@@ -174,10 +173,10 @@ namespace rentaLix.ViewModels
                             Icon = "ﻸ",
                             IsEdit = true,
                             IsImage = true,
-                            ImageData = toolDate?.ImageList[1]?.ImageData,
-                            ImagePath = toolDate?.ImageList[1]?.ImagePath,
-                            ImageSource = !string.IsNullOrEmpty(toolDate?.ImageList[1]?.ImagePath) ? toolDate?.ImageList[1]?.ImagePath : toolDate?.ImageList[1]?.ImageSource,
-                            ImageID = toolDate.ImageList[1].ImageID,
+                            ImageData = tool?.ImageList[1]?.ImageData,
+                            ImagePath = tool?.ImageList[1]?.ImagePath,
+                            ImageSource = !string.IsNullOrEmpty(tool?.ImageList[1]?.ImagePath) ? tool?.ImageList[1]?.ImagePath : tool?.ImageList[1]?.ImageSource,
+                            ImageID = tool.ImageList[1].ImageID,
                             ImageNumber = "",
                             IsRemove = true
 
@@ -188,29 +187,28 @@ namespace rentaLix.ViewModels
                 }
                 if (parameters["ImageDta"] != null)
                 {
-                    //// Image Done/
-                    var toolDate = (List<ImagePathList>)parameters["ImageDta"];
+                    var imageData = (List<ImagePathList>)parameters["ImageDta"];
                     IsToolCreated = true;
 
-                    if (toolDate[0] !=null)
+                    if (imageData[0] !=null)
                     {
 
                         TackImage[0].IsImage = true;
                         TackImage[0].IsEdit = true;
-                        TackImage[0].ImageData = toolDate[0].ImageData;
-                        TackImage[0].ImageSource = toolDate[0].ImageSource;
+                        TackImage[0].ImageData = imageData[0].ImageData;
+                        TackImage[0].ImageSource = imageData[0].ImageSource;
                         TackImage[0].ImageID = 0;
                         TackImage[0].ImageNumber = AppResources.PrimaryImage;
                     }
 
 
-                    if (toolDate.Count == 2 && toolDate[1] !=null)
+                    if (imageData.Count == 2 && imageData[1] !=null)
                     {
 
                         TackImage[1].IsImage = true;
                         TackImage[1].IsEdit = true;
-                        TackImage[1].ImageData = toolDate[1].ImageData;
-                        TackImage[1].ImageSource = toolDate[1].ImageSource;
+                        TackImage[1].ImageData = imageData[1].ImageData;
+                        TackImage[1].ImageSource = imageData[1].ImageSource;
                         TackImage[1].ImageID = 1;
                         TackImage[1].ImageNumber = AppResources.SecondaryImage;
                         TackImage[1].IsRemove = true;
@@ -251,8 +249,8 @@ namespace rentaLix.ViewModels
                     });
                 };
                 // Navigate to our scanner page
-                var Cameltoolbar = new  ToolbarItem() { Text = AppResources.Cancel };
-                Cameltoolbar.Clicked += (s, e) =>
+                var cancelItem = new  ToolbarItem() { Text = AppResources.Cancel };
+                cancelItem.Clicked += (s, e) =>
                 {
 
                     scannerPage.IsScanning = false;
@@ -264,9 +262,9 @@ namespace rentaLix.ViewModels
 
                     });
                 };
-                var Camnav = new NavigationPage(scannerPage);
-                Camnav.ToolbarItems.Add(Cameltoolbar);
-                await Application.Current.MainPage.Navigation.PushModalAsync(Camnav);
+                var navPage = new NavigationPage(scannerPage);
+                navPage.ToolbarItems.Add(cancelItem);
+                await Application.Current.MainPage.Navigation.PushModalAsync(navPage);
 
             }
             catch (Exception ex)
@@ -378,9 +376,9 @@ namespace rentaLix.ViewModels
 
                         model.FirstImageStr = JsonConvert.SerializeObject(model.ImageList[0].ImageData);
                         model.SecondImageStr = model.ImageList.Count > 1 ? JsonConvert.SerializeObject(model.ImageList[1].ImageData) : null;
-                        var resse = await localEnvironmentalHelper.Add_Tack_InLocalDb(model);
+                        var saveResult = await localEnvironmentalHelper.Add_Tack_InLocalDb(model);
                         IsBusy = false;
-                        if (resse == 1)
+                        if (saveResult == 1)
                         {
                             var toolUsed = Preferences.Get("Totl_Tool_Used", 0);
                             toolUsed = toolUsed + 2;

@@ -174,16 +174,16 @@ namespace rentaLix.ViewModels
                             logOutModel.UserID = Xamarin.Essentials.Preferences.Get("UserID", 0);
                             logOutModel.SerialNo = Xamarin.Essentials.Preferences.Get("SerialNumber", "");
                             IsBusy = true;
-                            var LogOut = await webServiceManager.LogOutApi();
+                            var response = await webServiceManager.LogOutApi();
                             IsBusy = false;
-                            if (LogOut.ErrorCode == 0)
+                            if (response.ErrorCode == 0)
                             {
                                 Xamarin.Essentials.Preferences.Set("access_token", "");
                                 await _navigationService.NavigateAsync("/NavigationPage/" + SelectedMenuItem.PageName);
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, LogOut.ErrorMessage, null, null));
+                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, response.ErrorMessage, null, null));
                             }
                         }
                         else

@@ -131,11 +131,11 @@ namespace rentaLix.ViewModels
                             IsBusy = true;
                             LoadingText = AppResources.Pleasewait;
 
-                            ReportModel Item = new ReportModel();
-                            Item.ReportType = x;
-                            Item.ToolType = GenericToolType.Tool;
-                            Item.DeviceIDs = new List<int> { TackId };
-                            Item.CreatedBy = Preferences.Get("UserID", 0);
+                            ReportModel reportModel = new ReportModel();
+                            reportModel.ReportType = x;
+                            reportModel.ToolType = GenericToolType.Tool;
+                            reportModel.DeviceIDs = new List<int> { TackId };
+                            reportModel.CreatedBy = Preferences.Get("UserID", 0);
 
                             LoadingText = AppResources.GettingLocation;
                             var location = await CommanHelper.GetLocationService();
@@ -144,11 +144,11 @@ namespace rentaLix.ViewModels
                                 IsBusy = false;
                                 return;
                             }
-                            Item.Latitude = location?.Item1;
-                            Item.Longitude = location?.Item2;
+                            reportModel.Latitude = location?.Item1;
+                            reportModel.Longitude = location?.Item2;
 
                             LoadingText = AppResources.Reportingitem;
-                            WebServiceResult<bool> Response = await webServiceManager.TackReportApi(Item);
+                            WebServiceResult<bool> Response = await webServiceManager.TackReportApi(reportModel);
                             IsBusy = false;
 
                             if (Response.ErrorCode == 0)

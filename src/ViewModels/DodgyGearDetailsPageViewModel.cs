@@ -233,28 +233,28 @@ namespace rentaLix.ViewModels
                      IsBusy = false;
                      if (Response.ErrorCode == 0)
                      {
-                         string tt;
+                         string typeName;
                          if (TypeId == (int)GenericToolType.Tack)
                          {
-                             tt = AppResources.Tack;
+                             typeName = AppResources.Tack;
                          }
                          else if (TypeId == (int)GenericToolType.Horse)
                          {
-                             tt = AppResources.Horses;
+                             typeName = AppResources.Horses;
                          }
                          else if (TypeId == (int)GenericToolType.Tool)
                          {
-                             tt = AppResources.Tool;
+                             typeName = AppResources.Tool;
                          }
                          else if (TypeId == (int)GenericToolType.Personal)
                          {
-                             tt = AppResources.Personal;
+                             typeName = AppResources.Personal;
                          }
                          else
                          {
-                             tt = AppResources.Pet;
+                             typeName = AppResources.Pet;
                          }
-                         await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.successfullynotifie + " " + tt + ". " + AppResources.numberprovided), true);
+                         await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Success, AppResources.successfullynotifie + " " + typeName + ". " + AppResources.numberprovided), true);
                      }
                      else
                      {
@@ -397,9 +397,9 @@ namespace rentaLix.ViewModels
                 Model = Response.Data.Model;
                 IDNumber = Response.Data.IDNumber;
                 SerialNumber = Response.Data.IDNumber;
-                foreach (var ids in Response.Data.ImageList)
+                foreach (var image in Response.Data.ImageList)
                 {
-                    Image.Add(new ImageModel { ImageSource = ids.ImagePath });
+                    Image.Add(new ImageModel { ImageSource = image.ImagePath });
                 }
             }
             else
@@ -420,9 +420,9 @@ namespace rentaLix.ViewModels
                 Breed = Response.Data.Breed;
                 Color = Response.Data.Color;
                 EquineID = Response.Data.EquineID;
-                foreach (var ids in Response.Data.HorseImageList)
+                foreach (var image in Response.Data.HorseImageList)
                 {
-                    Image.Add(new ImageModel { ImageSource = ids.ImagePath });
+                    Image.Add(new ImageModel { ImageSource = image.ImagePath });
                 }
             }
             else

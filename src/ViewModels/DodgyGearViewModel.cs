@@ -174,11 +174,11 @@ namespace rentaLix.ViewModels
 
         public DelegateCommand<DodgyGearModel> DetailsCommand => new DelegateCommand<DodgyGearModel>(async x =>
         {
-            NavigationParameters q = new NavigationParameters();
-            q.Add("LostId", x.LostId.ToString());
-            q.Add("TypeId", x.Type.ToString());
-            q.Add("DeviceId", x.Device_AssetsId.ToString());
-            await _navigationService.NavigateAsync("DodgyGearDetailsPage", q);
+            NavigationParameters param = new NavigationParameters();
+            param.Add("LostId", x.LostId.ToString());
+            param.Add("TypeId", x.Type.ToString());
+            param.Add("DeviceId", x.Device_AssetsId.ToString());
+            await _navigationService.NavigateAsync("DodgyGearDetailsPage", param);
         });
         public async Task CallDodgyList()
         {
@@ -186,16 +186,16 @@ namespace rentaLix.ViewModels
             {
                 IsBusy = true;
                 LoadingText = AppResources.Pleasewait;
-                var taskdetails = await webServiceManager.GetDodgyList(Preferences.Get("UserID", 0), PageIndex, 20, "", _SerachText, Search_Type);
+                var result = await webServiceManager.GetDodgyList(Preferences.Get("UserID", 0), PageIndex, 20, "", _SerachText, Search_Type);
                 IsBusy = false;
-                if (taskdetails.ErrorCode == 0)
+                if (result.ErrorCode == 0)
                 {
                     if (ItemList == null)
                     {
                         ItemList = new ObservableCollection<DodgyGearModel>();
                         ItemList.Clear();
                     };
-                    foreach (var info in taskdetails?.Data)
+                    foreach (var info in result?.Data)
                     {
                         ItemList.Add(info);
                     }
@@ -203,7 +203,7 @@ namespace rentaLix.ViewModels
                 }
                 else
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, taskdetails.ErrorMessage, null, null));
+                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, result.ErrorMessage, null, null));
                 }
             }
             catch (Exception ex)

@@ -83,13 +83,13 @@ namespace rentaLix.ViewModels
                             return;
                         }
                         LoadingText = AppResources.Pleasewait;
-                        var result1 = await WebServiceManager.EmergencyAlert(tuple.Item1, tuple.Item2);
+                        var alertResult = await WebServiceManager.EmergencyAlert(tuple.Item1, tuple.Item2);
                         IsBusy = false;
-                        if (result1.ErrorCode == 0)
+                        if (alertResult.ErrorCode == 0)
                         {
-                            GPS = result1.Data.GPSLocation;
-                            Name = result1.Data.Location;
-                            W3W = result1.Data.W3Word;
+                            GPS = alertResult.Data.GPSLocation;
+                            Name = alertResult.Data.Location;
+                            W3W = alertResult.Data.W3Word;
                           
                             if(Device.RuntimePlatform=="Android")
                                 DependencyService.Get<IPhoneCall>().MakeQuickCall(CommanHelper.EmergencyNo1);
@@ -100,7 +100,7 @@ namespace rentaLix.ViewModels
                         }
                         else
                         {
-                            await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Alert, result1.ErrorMessage));
+                            await PopupNavigation.Instance.PushAsync(new rentaLix.GlobalPopUpAndLoading.AlertPop_Up(AppResources.Alert, alertResult.ErrorMessage));
                         }
                     }
                     catch (Exception)

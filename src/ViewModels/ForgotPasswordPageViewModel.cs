@@ -77,10 +77,10 @@ namespace rentaLix.ViewModels
                         IsBusy = false;
                         if (result.IsSuccess)
                         {
-                            NavigationParameters parameter1 = new NavigationParameters();
-                            parameter1.Add("Username", Username);
-                            parameter1.Add("Message", "0");
-                            await _navigationService.NavigateAsync(nameof(Views.TokenPage), parameter1);
+                            NavigationParameters tokenParameters = new NavigationParameters();
+                            tokenParameters.Add("Username", Username);
+                            tokenParameters.Add("Message", "0");
+                            await _navigationService.NavigateAsync(nameof(Views.TokenPage), tokenParameters);
                         }
                         else
                             await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, result.ErrorMessage));

@@ -211,9 +211,9 @@ namespace rentaLix.ViewModels
                     }
                 }
                 var id = result.HorseImageList.Select(a => a.ImageID).Max();
-                var r1 = 4 - result.HorseImageList.Count();
+                var emptySlots = 4 - result.HorseImageList.Count();
                 NewId.Clear();
-                for (var i = 0; i < r1; i++)
+                for (var i = 0; i < emptySlots; i++)
                 {
                     id++;
                     NewId.Add(id);

@@ -257,12 +257,12 @@ namespace rentaLix.ViewModels
                 {
                     if (result.Data.IsPasswordChanged)
                     {
-                        await LoginMethod2(result);
+                        await SaveLogin(result);
                     }
                     else
                     {
                         await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Alert, "Go to Help/Change Password if you wish to update your password.", async () =>
-                        { await LoginMethod2(result); }));
+                        { await SaveLogin(result); }));
                     }
                 }
                 else if (result.ErrorCode == 6)
@@ -285,7 +285,7 @@ namespace rentaLix.ViewModels
             }
         }
 
-        private async Task LoginMethod2(WebServiceResult<clsAccessToken> result)
+        private async Task SaveLogin(WebServiceResult<clsAccessToken> result)
         {
             try
             {
@@ -390,9 +390,9 @@ namespace rentaLix.ViewModels
             try
             {
                 IsBusy = true;
-                var intRes = await webServiceManager.SavaAppToken(logOutModel);
+                var tokenResult = await webServiceManager.SavaAppToken(logOutModel);
                 IsBusy = false;
-                if (intRes.ErrorCode == 0)
+                if (tokenResult.ErrorCode == 0)
                 {
                     IsBusy = true;
                     var Package = await webServiceManager.ToolUserBoughtPackageApi(Preferences.Get("UserID", 0));
@@ -413,7 +413,7 @@ namespace rentaLix.ViewModels
                             return;
                         }
                         await getDataFromServer();
-                        Preferences.Set("TokenIDx", intRes.Data);
+                        Preferences.Set("TokenIDx", tokenResult.Data);
                         await _navigationService.NavigateAsync("/" + nameof(Pages.DashBoardPage) + "/" + nameof(NavigationPage) + "/" + nameof(Pages.HomePage));
                     }
                             
@@ -423,7 +423,7 @@ namespace rentaLix.ViewModels
                 }
                 else
                 {
-                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, intRes.ErrorMessage));
+                    await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, tokenResult.ErrorMessage));
                 }
             }
             catch (Exception)
@@ -485,11 +485,11 @@ namespace rentaLix.ViewModels
         public async Task getAppLanguageAsync()
         {
             IsBusy = true;
-            var temps = await webServiceManager.GetAppLanguageList((int)AppNames.PrisaNex);
-            LanguageList = temps.Data;
+            var result = await webServiceManager.GetAppLanguageList((int)AppNames.PrisaNex);
+            LanguageList = result.Data;
             IsBusy = false;
-           var CountryItems= JsonConvert.SerializeObject(LanguageList);
-            if (temps.IsSuccess) Preferences.Set("LanguageList", CountryItems); // a failed answer is not kept, so the next open asks again
+           var languageListJson= JsonConvert.SerializeObject(LanguageList);
+            if (result.IsSuccess) Preferences.Set("LanguageList", languageListJson); // a failed answer is not kept, so the next open asks again
 
         }
     }

@@ -18,7 +18,7 @@ namespace rentaLix.ViewModels
         WebServiceManager webServiceManager;
         private int _PageIndex=0;
 
-        public int MessageId;
+        public int MessageType;
         private int _TotalCount = 20;
         private bool _IsRefresh;
 
@@ -45,7 +45,7 @@ namespace rentaLix.ViewModels
 
                 IsBusy = true;
                 LoadingText = AppResources.Pleasewait;
-                var result = await webServiceManager.GetMessages(Preferences.Get("UserID", 0), PageIndex, 20, MessageId,0);
+                var result = await webServiceManager.GetMessages(Preferences.Get("UserID", 0), PageIndex, 20, MessageType,0);
                 IsRefresh= IsBusy = false;
                 if (result.ErrorCode == 0)
                 {
@@ -96,7 +96,7 @@ namespace rentaLix.ViewModels
                         CanExecute = false;
                         NavigationParameters obj = new NavigationParameters();
                         obj.Add("obj", x);
-                        obj.Add("MessageType", MessageId.ToString());
+                        obj.Add("MessageType", MessageType.ToString());
                         await _navigationService.NavigateAsync("MessageDetailsPage", obj);
                     }
                     catch (Exception)
@@ -121,7 +121,7 @@ namespace rentaLix.ViewModels
             {
                 return new DelegateCommand(() =>
                 {
-                    MessageId = 0;
+                    MessageType = 0;
                     RefreshCommand.Execute();
                 });
             }
@@ -131,7 +131,7 @@ namespace rentaLix.ViewModels
         {
             get => new DelegateCommand(() =>
             {
-                MessageId = 1;
+                MessageType = 1;
                 RefreshCommand.Execute();
             });
         }

@@ -82,7 +82,7 @@ namespace rentaLix.ViewModels
             localEnvironmentalHelper = new LocalEnvironmentalHelper();
             ItemList = new List<MyPossessionsListModel>();
             CallPossessionsList();
-            Tasks();
+            LoadPicturesUsed();
         }
 
         public async Task CallPossessionsList()
@@ -143,21 +143,21 @@ namespace rentaLix.ViewModels
         }
 
 
-        public void Tasks()
+        public void LoadPicturesUsed()
         {
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => // the count is shown: set it on the main thread
             {
 
-                var response2 = await webServiceManager.UserTotalToolsLeft(Preferences.Get("UserID", 0));
-                if (response2.IsSuccess)
+                var response = await webServiceManager.UserTotalToolsLeft(Preferences.Get("UserID", 0));
+                if (response.IsSuccess)
                 {
-                    if (response2.Data.IsActive)
+                    if (response.Data.IsActive)
                     {
-                        ItemCountMessage = string.Format("{0} {1}/{2}", AppResources.picturesused, response2.Data.TotalTool, response2.Data.ToolsCanbeAdded);
+                        ItemCountMessage = string.Format("{0} {1}/{2}", AppResources.picturesused, response.Data.TotalTool, response.Data.ToolsCanbeAdded);
                     }
                     else
                     {
-                        ItemCountMessage = response2.Data.PackageName + " : " + AppResources.Expired;
+                        ItemCountMessage = response.Data.PackageName + " : " + AppResources.Expired;
                     }
                 }
             });

@@ -164,7 +164,7 @@ namespace rentaLix.ViewModels
         {
             try
             {
-               var task1= Task.Run(async () =>
+               var userDetailsTask= Task.Run(async () =>
                 {
 
                     var result = await webServiceManager.GetUserDetails(Preferences.Get("UserID", 0));
@@ -210,7 +210,7 @@ namespace rentaLix.ViewModels
                 });
                
 
-                var task2 = Task.Run(async () =>
+                var packageTask = Task.Run(async () =>
                 {
                     var response = await webServiceManager.ToolUserBoughtPackageApi(Preferences.Get("UserID", 0));
                     if (response.IsSuccess)
@@ -239,7 +239,7 @@ namespace rentaLix.ViewModels
                 });
 
                 IsBusy = true;
-                await Task.WhenAll(new Task[] { task1,task2});
+                await Task.WhenAll(new Task[] { userDetailsTask,packageTask});
                 IsBusy = false;
             }
             catch (Exception e)

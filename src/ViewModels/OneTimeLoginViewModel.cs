@@ -68,8 +68,8 @@ namespace rentaLix.ViewModels
                         PhoneModel = DeviceInfo.Model,
                         SerialNo = Xamarin.Essentials.Preferences.Get("SerialNumber", "")
                     };
-                    var res1 = await webServiceManager.CheckUserTokenAsync(deviceDetailsModel);
-                    if (string.IsNullOrEmpty(res1.Data?.DeviceToken))
+                    var tokenCheck = await webServiceManager.CheckUserTokenAsync(deviceDetailsModel);
+                    if (string.IsNullOrEmpty(tokenCheck.Data?.DeviceToken))
                     {
                         await _navigationService.NavigateAsync("LoginPage");
                         return;
@@ -206,7 +206,7 @@ namespace rentaLix.ViewModels
                                     return;
                                 }
                                 Preferences.Set("TokenIDx", res.Data);
-                                NavigationPage();
+                                NavigateAfterLogin();
                             }
                             else
                             {
@@ -244,7 +244,7 @@ namespace rentaLix.ViewModels
         }
 
 
-        public async void NavigationPage()
+        public async void NavigateAfterLogin()
         {
             if (string.IsNullOrEmpty(NotificationClass.Id))
             {
@@ -272,8 +272,8 @@ namespace rentaLix.ViewModels
                         await getDataFromServer();
                         if (Constants.Internet)
                         {
-                            var GetListOfLocal = await localEnvironmentalHelper.Get_Index_FromLocalDB();
-                            if (GetListOfLocal.Count > 0)
+                            var localIndexList = await localEnvironmentalHelper.Get_Index_FromLocalDB();
+                            if (localIndexList.Count > 0)
                             {
                                 await PopupNavigation.Instance.PushAsync(new VehicleConfirmPopup(AppResources.Alert, "Local Data found to upload, Do you want to upload it now ?", AppResources.Yes, AppResources.No, async (x) =>
                                 {

@@ -90,10 +90,10 @@ namespace rentaLix.ViewModels
                     {
                         if (await CrossInAppBilling.Current.ConnectAsync(true))
                         {
-                            var productName = Preferences.Get("Username", "");
+                            var userName = Preferences.Get("Username", "");
 
                             IsBusy = true;
-                            var purchase = await CrossInAppBilling.Current.PurchaseAsync(productId, ItemType.InAppPurchase, productName, Preferences.Get("UserID", 0).ToString());
+                            var purchase = await CrossInAppBilling.Current.PurchaseAsync(productId, ItemType.InAppPurchase, userName, Preferences.Get("UserID", 0).ToString());
 
                             IsBusy = false;
                             if (purchase != null)
@@ -213,10 +213,10 @@ namespace rentaLix.ViewModels
                 }
                 await GetData();
 
-                var model = new string[] { "tradesmanprisanex", "commercialprisanex" };
+                var productIds = new string[] { "tradesmanprisanex", "commercialprisanex" };
                 
                 await CrossInAppBilling.Current.ConnectAsync(true);
-                var products = await CrossInAppBilling.Current.GetProductInfoAsync(ItemType.InAppPurchase,model);
+                var products = await CrossInAppBilling.Current.GetProductInfoAsync(ItemType.InAppPurchase,productIds);
 
                 foreach (var item in products)
                 {
@@ -270,12 +270,12 @@ namespace rentaLix.ViewModels
                 return;
             }
 
-            var editaccesscodeuser = new UserAccessCodeModel
+            var accessCodeModel = new UserAccessCodeModel
             {
                 AccessCode = (AccessCode),
                 UsedBy = (Preferences.Get("UserID", 0)),
             };
-            var result = await webServiceManager.UpdatePackageByAccessCode(editaccesscodeuser);
+            var result = await webServiceManager.UpdatePackageByAccessCode(accessCodeModel);
 
             if (result.ErrorCode == 0)
             {

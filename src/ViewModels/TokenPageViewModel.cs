@@ -59,16 +59,16 @@ namespace rentaLix.ViewModels
                         }
                         else
                         {
-                            var result = new PasswordResetModel();
-                            result.UserName = Username;
-                            result.VerificationCode = token;
-                            result.AppName = (byte)Constants.AppName;
+                            var request = new PasswordResetModel();
+                            request.UserName = Username;
+                            request.VerificationCode = token;
+                            request.AppName = (byte)Constants.AppName;
                             IsBusy = true;
-                            var addResult = await webServiceManager.ForgotPasswordVerifyToken(result);
+                            var verifyResult = await webServiceManager.ForgotPasswordVerifyToken(request);
 
                             IsBusy = false;
 
-                            if (addResult.IsSuccess)
+                            if (verifyResult.IsSuccess)
                             {
 
                                 await _navigationService.NavigateAsync("ResetPasswordPage",
@@ -77,7 +77,7 @@ namespace rentaLix.ViewModels
                             }
                             else
                             {
-                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, addResult.ErrorMessage), true);
+                                await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, verifyResult.ErrorMessage), true);
                             }
                         }
                         IsBusy = false;

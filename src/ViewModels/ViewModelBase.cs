@@ -41,11 +41,11 @@ namespace rentaLix.ViewModels
         {
             if (Constants.Internet)
             {
-                IsInternet = false;
+                IsNoInternet = false;
             }
             else
             {
-                IsInternet = true;
+                IsNoInternet = true;
             }
         }
         protected INavigationService NavigationService { get; private set; }
@@ -93,11 +93,11 @@ namespace rentaLix.ViewModels
             get { return isBusy; }
             set { SetProperty(ref isBusy, value); }
         }
-        private bool isInternet;
-        public bool IsInternet
+        private bool isNoInternet;
+        public bool IsNoInternet
         {
-            get { return isInternet; }
-            set { SetProperty(ref isInternet, value); }
+            get { return isNoInternet; }
+            set { SetProperty(ref isNoInternet, value); }
         }
 
         private string _OrganizationCode;
@@ -142,7 +142,7 @@ namespace rentaLix.ViewModels
 
         void ExecuteNoInternetCommand()
         {
-            IsInternet = false;
+            IsNoInternet = false;
         }
 
         public virtual void Initialize(INavigationParameters parameters)
@@ -188,8 +188,8 @@ namespace rentaLix.ViewModels
 
                         if (OrganizationCode.Length == 6)
                         {
-                            var gettoolList = await GetWatchOrganization();
-                            foreach (var s in gettoolList)
+                            var organizationList = await GetWatchOrganization();
+                            foreach (var s in organizationList)
                             {
                                 if (s.Value == OrganizationCode)
                                 {
@@ -535,14 +535,14 @@ namespace rentaLix.ViewModels
                     return;
                 }
                 NewImageData = DependencyService.Get<ILocationPopUp>().ImageResizer(NewImageData, 512f, 1024f);
-                VehiclModel vehicldModel = new VehiclModel()
+                VehiclModel vehicleModel = new VehiclModel()
                 {
                     CreatedBy = Preferences.Get("UserID", 0),
                     upload = Convert.ToBase64String(NewImageData), 
                     regions = new List<string>() 
                 };
                 IsBusy = true;
-                var response = await webServiceManager.GetNumberPlate(vehicldModel);
+                var response = await webServiceManager.GetNumberPlate(vehicleModel);
                 IsBusy = false;
 
                 NumberPlate = "";
@@ -554,9 +554,9 @@ namespace rentaLix.ViewModels
                         IsManualIdentify = false;
                         NumberPlate = NumberPlatData;
                     }
-                    await PopupNavigation.Instance.PushAsync(new NumberPlatePopup(NumberPlate, async (vehicleplate, Notes, w3w, dvlaModedl, data, lat, lon) =>
+                    await PopupNavigation.Instance.PushAsync(new NumberPlatePopup(NumberPlate, async (vehicleplate, Notes, w3w, dvlaModel, data, lat, lon) =>
                     {
-                        await getLocationAndSave(vehicleplate, Notes, w3w, dvlaModedl, data, lat, lon);
+                        await getLocationAndSave(vehicleplate, Notes, w3w, dvlaModel, data, lat, lon);
                     }), true);
                 }
                 else
@@ -564,9 +564,9 @@ namespace rentaLix.ViewModels
                     IsManualIdentify = true;
                     await PopupNavigation.Instance.PushAsync(new AlertPop_Up(AppResources.Failed, "Unable to identify registration number", async () =>
                         {
-                            await PopupNavigation.Instance.PushAsync(new NumberPlatePopup(NumberPlate, async (vehicleplate, Notes, w3w, DVLAModel, data, lat, lon) =>
+                            await PopupNavigation.Instance.PushAsync(new NumberPlatePopup(NumberPlate, async (vehicleplate, Notes, w3w, dvlaModel, data, lat, lon) =>
                             {
-                                await getLocationAndSave(vehicleplate, Notes, w3w, DVLAModel, data, lat, lon);
+                                await getLocationAndSave(vehicleplate, Notes, w3w, dvlaModel, data, lat, lon);
                             }), true);
                         }, null), true);
 
@@ -593,9 +593,7 @@ namespace rentaLix.ViewModels
                 if (lat == 0 || lon == 0)
                 {
                     LoadingText = AppResources.GettingLocation;
-                    (decimal Item1, decimal Item2) = await CommanHelper.GetLocationService();
-                    lat = Item1;
-                    lon = Item2;
+                    (lat, lon) = await CommanHelper.GetLocationService();
                 }
                 if (dVLAModel.Color != null && dVLAModel.Model != null && dVLAModel.Make != null)
                 {

@@ -11,7 +11,7 @@ namespace rentaLix.Views
     public partial class RegistrationPage : ContentPage
     {
         private RegistrationPageViewModel viewModel;
-        string temp = "";
+        string typedBirthdate = "";
         public RegistrationPage()
         {
             try
@@ -117,7 +117,7 @@ namespace rentaLix.Views
             try
             {
                 string entryText = birthdate.Text;
-                temp = entryText;
+                typedBirthdate = entryText;
                 if (!string.IsNullOrEmpty(entryText?.Trim()))
                 {
                     if (entryText.Length==11)
@@ -195,7 +195,7 @@ namespace rentaLix.Views
 
         private void birthdate_Focused(object sender, FocusEventArgs e)
         {
-            birthdate.Text = temp;
+            birthdate.Text = typedBirthdate;
             birthdate.MaxLength = 8;
         }
     }
